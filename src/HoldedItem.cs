@@ -1,0 +1,23 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class HoldedItem : MonoBehaviour
+{
+    public Image baseI;
+    public Image lower;
+    public PickupItem it;
+    
+    /// <summary>
+    /// Both images show the same item icon.
+    /// </summary>
+    public void GiveItem(PickupItem i)
+    {
+        it = i;
+        baseI.sprite = it.itemIcon;
+        lower.sprite = it.itemIcon;
+    }
+    
+    public void Clicked()
+    {
+    }
+}
