@@ -162,8 +162,8 @@ void OnPathComplete(Path p)
 public void takeDamage(float damage, bool isCrit)
     {
         health -= damage;
-        // Spawned at the world origin with no position, unlike HIT which spawns at the enemy.
-        var newItem = Instantiate(brokenParticles);
+        // Spawned at the enemy, like HIT.
+        var newItem = Instantiate(brokenParticles, transform.position, Quaternion.identity);
         newItem.GetComponent<ParticleSystem>().Play();
         Destroy(newItem, 3f);
         // Display damage indicator with crit status

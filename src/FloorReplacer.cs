@@ -124,6 +124,6 @@ public class FloorReplacer : MonoBehaviour
             }
         }
         
-
+        Debug.Log($"FloorReplacer: {count} reference tiles in the area");
     }
 }

@@ -31,10 +31,12 @@ public class HealthSystem : MonoBehaviour
         
         if (heartSprites.Length != 5)
         {
+            Debug.LogWarning($"HealthSystem: needs 5 heart sprites, has {heartSprites.Length}");
         }
         
         if (heartImages.Length != 5)
         {
+            Debug.LogWarning($"HealthSystem: needs 5 heart images, has {heartImages.Length}");
         }
         
         // Check for null references
@@ -42,7 +44,7 @@ public class HealthSystem : MonoBehaviour
         {
             if (heartImages[i] == null)
             {
-
+                Debug.LogWarning($"HealthSystem: heart image {i} is not assigned");
             }
         }
     }

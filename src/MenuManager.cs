@@ -43,7 +43,7 @@ public class MenuManager : MonoBehaviour
             toggles[i].isOn = false;
             // An exact float comparison with the stored speed. toggles and dif_speed must be
             // parallel.
-            if (PlayerPrefs.GetFloat("gamespeed") == dif_speed[i])
+            if (PlayerPrefs.GetFloat("gamespeed", 1) == dif_speed[i])
             {
                 toggles[i].isOn = true;
             }

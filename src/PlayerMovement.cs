@@ -462,9 +462,13 @@ public class PlayerMovement : MonoBehaviour
                                 // A parried projectile restores a fraction of max health, which
                                 // Heal would cap but this line does not, and resets the cooldown
                                 // to half the base value.
-                                enemy.gameObject.GetComponent<Projectile>().Destroy();
-                                currentHealth += maxHealth * parryVamparism;
-                                attackcd = baseAttackCooldown*0.5f;
+                                Projectile asProjectile = enemy.gameObject.GetComponent<Projectile>();
+                                if (asProjectile != null)
+                                {
+                                    asProjectile.Destroy();
+                                    currentHealth += maxHealth * parryVamparism;
+                                    attackcd = baseAttackCooldown*0.5f;
+                                }
                                 break;
                             case 3:
                                 // A collider may carry any of the boss types, so each one is

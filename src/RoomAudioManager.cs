@@ -142,7 +142,7 @@ public class RoomAudioManager : MonoBehaviour
             return; // Already playing shop audio
         }
         
-        Debug.Log("RoomAudioManager: Starting item audio playback");
+        Debug.Log("RoomAudioManager: Starting shop audio playback");
         
         // Stop all audio except shop
         StopAllAudioExcept(AudioType.Shop);
@@ -151,11 +151,11 @@ public class RoomAudioManager : MonoBehaviour
         if (shopAudio != null)
         {
             shopAudio.pause = false;
-            Debug.Log($"RoomAudioManager: Item audio unpaused, defaultVolume={shopAudio.defaultVolume}");
+            Debug.Log($"RoomAudioManager: Shop audio unpaused, defaultVolume={shopAudio.defaultVolume}");
         }
         else
         {
-            Debug.LogError("RoomAudioManager: itemAudio is null!");
+            Debug.LogError("RoomAudioManager: shopAudio is null!");
         }
         
         currentAudioType = AudioType.Shop;

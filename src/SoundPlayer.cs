@@ -26,8 +26,8 @@ public class SoundPlayer : MonoBehaviour
         };
         AudioSource source = gameObject.AddComponent<AudioSource>();
         source.clip = player;
-        // Scaled by the music setting, not the audio setting; sm must be assigned or this throws.
-        source.volume = volume*sm.GetMusicVolume();
+        // Scaled by the audio setting; sm must be assigned or this throws.
+        source.volume = volume*sm.GetAudioVolume();
         Debug.Log("Speed: " + Time.timeScale);
         source.pitch = pitch;
         source.Play();

@@ -184,7 +184,9 @@ public class TileReplacer : MonoBehaviour
         
         foreach (var pair in tileCounts)
         {
+            Debug.Log($"TileReplacer: {pair.Key.name}: {pair.Value} tiles");
         }
+        Debug.Log($"TileReplacer: {totalTiles} reference tiles in the area");
     }
 
     /// <summary>
@@ -211,6 +213,12 @@ public class TileReplacer : MonoBehaviour
                 validMappings++;
             }
         }
+
+        if (refCount != replCount)
+        {
+            Debug.LogWarning($"TileReplacer: {refCount} reference tiles but {replCount} replacement tiles; the extra ones are ignored");
+        }
+        Debug.Log($"TileReplacer: {validMappings} valid tile mappings");
     }
 
     /// <summary>
@@ -251,7 +259,9 @@ public class TileReplacer : MonoBehaviour
             // Safe lookup because every key in replacementCounts was found in tileMapping during
             // the same call.
             TileBase replacementTile = tileMapping[originalTile];
+            Debug.Log($"TileReplacer: {originalTile.name} -> {replacementTile.name}: {pair.Value} tiles");
         }
+        Debug.Log($"TileReplacer: replaced {totalReplaced} tiles");
     }
 
     /// <summary>

@@ -45,6 +45,7 @@ public class TilemapBatchReplacer : MonoBehaviour
             int replacedInThisTilemap = ProcessTilemap(tilemap);
             totalReplaced += replacedInThisTilemap;
         }
+        Debug.Log($"TilemapBatchReplacer: replaced {totalReplaced} tiles");
     }
 
     /// <summary>
@@ -137,9 +138,6 @@ public class TilemapBatchReplacer : MonoBehaviour
         currentTileIndex = 0;
     }
 
-    /// <summary>
-    /// The count is computed but never reported.
-    /// </summary>
     [ContextMenu("Count Non-Empty Tiles")]
     public void CountNonEmptyTiles()
     {
@@ -164,6 +162,7 @@ public class TilemapBatchReplacer : MonoBehaviour
 
             totalCount += tilemapCount;
         }
+        Debug.Log($"TilemapBatchReplacer: {totalCount} non-empty tiles");
     }
 
     // Utility methods

@@ -18,9 +18,9 @@ public class Timekeeper : MonoBehaviour
     
     void Update()
     {
-        // Divides by the saved "gamespeed" preference, whose default when unset is 0, giving
-        // infinite time; e.g. a speed of 2 makes the timer advance half as fast as real time.
-        timekeep += Time.deltaTime / PlayerPrefs.GetFloat("gamespeed");
+        // Divides by the saved "gamespeed" preference, normal speed 1 when unset; e.g. a speed of 2
+        // makes the timer advance half as fast as real time.
+        timekeep += Time.deltaTime / PlayerPrefs.GetFloat("gamespeed", 1);
         UpdateTimeDisplay();
     }
     

@@ -42,7 +42,7 @@ public class itemCharge : MonoBehaviour
     private void Update()
     {
         // Recomputed every frame. Example: multiplier 0.25 with game speed 1 gives timeScale 0.25.
-        Time.timeScale = dialationMult * PlayerPrefs.GetFloat("gamespeed");
+        Time.timeScale = dialationMult * PlayerPrefs.GetFloat("gamespeed", 1);
         dialationTimer -= Time.deltaTime;
         
         if (dialationTimer <= 0)
