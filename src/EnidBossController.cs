@@ -79,8 +79,8 @@ public class EnidBossController : MonoBehaviour
             isInvulnerable = false;
         }
         
-        // Only move when not attacking
-        if (!isDead && !isAttacking)
+        // Moves toward the target an attack sets; the attack waits until the boss arrives
+        if (!isDead)
         {
             MoveTowardsTarget();
         }
