@@ -60,7 +60,7 @@ public class Door : MonoBehaviour
         // since the update stops above 1.
         if(direction <= 0) {
             lightBulb.color = unlockedColour;
-            if(up && anim != null) {
+            if(!up && anim != null) {
                 anim.SetTrigger("Up");
             }
             up = true;
@@ -70,7 +70,7 @@ public class Door : MonoBehaviour
 
         if(direction >= 1) {
             lightBulb.color = lockedColour;
-            if(!up && anim != null) {
+            if(up && anim != null) {
                 anim.SetTrigger("Down");
             }
             up = false;

@@ -390,8 +390,8 @@ public class PlayerMovement : MonoBehaviour
     }
 
     private void Attack(float swingMultiplier = 1f, bool useRandomDirection = false, float damageMultiplier = 1f) {
-        // Swinging while invulnerable drops any queued damage; this is the parry.
-        if (iframes > 0) {
+        // Swinging inside the parry window drops any queued damage; this is the parry.
+        if (parryiframes > 0) {
             damageBackLog = 0;
         }
         sp.Play();
