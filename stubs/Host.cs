@@ -102,7 +102,7 @@ namespace StandIn
         public static void Aim(float x, float y)
         {
             var cam = Camera.main;
-            Input.mousePosition = cam == null ? new Vector3(x, y, 0) : cam.WorldToScreenPoint(new Vector3(x, y, cam.transform.position.z)) + new Vector3(0, 0, 0);
+            Input.mousePosition = cam == null ? new Vector3(x, y, 0) : cam.WorldToScreenPoint(new Vector3(x, y, cam.transform.position.z));
         }
         /// Clicks the OnGUI button with this label on the next frame.
         public static void Click(string label) => PendingClicks.Add(label);
