@@ -1,35 +1,17 @@
 using System.Collections.Generic;
 using System.Linq;
-using Cinemachine;
 using StandIn;
 using UnityEngine;
-using UnityEngine.Tilemaps;
-using UnityEngine.UI;
 using Xunit;
 
 public class BossTests : ArenaTest
 {
-    private RoomManager manager;
     private EnidBossController enid;
     private readonly List<int> phases = new List<int>();
     private readonly List<float> healths = new List<float>();
     private int defeats;
 
     // ---- J17 ----
-    private static GameObject RoomPrefab(string name, int roomType = 0)
-    {
-        var go = Prefab(name);
-        var room = go.AddComponent<Room>();
-        room.roomType = roomType;
-        room.doors = new Door[4];
-        for (int i = 0; i < 4; i++)
-        {
-            room.doors[i] = Obj("Door" + i, 0, 0, go.transform).AddComponent<Door>();
-            room.doors[i].lightBulb = room.doors[i].gameObject.AddComponent<SpriteRenderer>();
-        }
-        return go;
-    }
-
     // A generated floor (as in the J6 test) with the game-over manager the cat boss calls.
     private void BuildFloors()
     {
@@ -37,31 +19,11 @@ public class BossTests : ArenaTest
         Host.Build(() =>
         {
             Player(1000, 1000);
-            Obj("Virtual Camera").AddComponent<CinemachineConfiner>();
-            Obj("AstarPathfinding").AddComponent<AstarPath>();
-            var gm = Obj("GameOverManager").AddComponent<GameOverManager>();
-            gm.enabled = false;
-            gm.uiVeil = gm.gameObject.AddComponent<Image>();
+            var gm = BuildLevel(2, 4);
             gm.tk = gm.gameObject.AddComponent<Timekeeper>();
             gm.lm = gm.gameObject.AddComponent<LeaderboardManager>();
             gm.lm.justDont = true;
             gm.lm.leaderboardID = new[] { "board" };
-            manager = Obj("RoomGeneration").AddComponent<RoomManager>();
-            manager.roomMap = Obj("Map").AddComponent<Tilemap>();
-            manager.tiles = Enumerable.Range(0, 12).Select(i => (TileBase)Asset<Tile>("Tile" + i)).ToArray();
-            manager.width = manager.height = 10;
-            manager.mapLength = 4;
-            manager.scaleX = manager.scaleY = 48;
-            manager.floors = Enumerable.Range(0, 2).Select(f =>
-            {
-                var floor = Asset<FloorObject>("Floor" + f);
-                floor.rooms = new[] { RoomPrefab("Room" + f) };
-                floor.bossRooms = new[] { RoomPrefab("Boss" + f) };
-                floor.specialRooms = Enumerable.Range(6, 6).Select(i => RoomPrefab("Special" + f, i)).ToArray();
-                return floor;
-            }).ToArray();
-            manager.gm = gm;
-            manager.playerIcon = Obj("PlayerIcon").transform;
         });
         Host.Frame();
     }
@@ -128,7 +90,7 @@ public class BossTests : ArenaTest
         else
         {
             Assert.Equal(1, manager.GetCurrentFloorIndex());
-            Assert.Contains(manager.roomsObject, r => r.name == "Boss1(Clone)");
+            Assert.Contains(manager.roomsObject, r => r.name == "F1-Boss(Clone)");
         }
     }
 

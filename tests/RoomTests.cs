@@ -4,57 +4,20 @@ using Cinemachine;
 using StandIn;
 using UnityEngine;
 using UnityEngine.Tilemaps;
-using UnityEngine.UI;
 using Xunit;
 
 public class RoomTests : GameTest
 {
-    private RoomManager manager;
     private GameObject player;
-    private Image veil;
     private Room room;
     private CinemachineConfiner confiner;
     private RoomAudioManager music;
 
-    private static Room AddRoom(GameObject go, int roomType = 0)
-    {
-        var room = go.AddComponent<Room>();
-        room.roomType = roomType;
-        room.doors = new Door[4];
-        for (int i = 0; i < 4; i++)
-        {
-            room.doors[i] = Obj("Door" + i, 0, 0, go.transform).AddComponent<Door>();
-            room.doors[i].lightBulb = room.doors[i].gameObject.AddComponent<SpriteRenderer>();
-        }
-        room.roomBoundingBox = go.AddComponent<BoxCollider2D>();
-        return room;
-    }
-
-    // The game scene's shared objects, as in FloorGenerationTests.
     private void BuildLevel(int floorCount)
     {
         player = Obj("Player", 1000, 1000);
-        confiner = Obj("Virtual Camera").AddComponent<CinemachineConfiner>();
-        Obj("AstarPathfinding").AddComponent<AstarPath>();
-        var gm = Obj("GameOverManager").AddComponent<GameOverManager>();
-        gm.enabled = false;
-        veil = gm.uiVeil = gm.gameObject.AddComponent<Image>();
-        manager = Obj("RoomGeneration").AddComponent<RoomManager>();
-        manager.roomMap = Obj("Map").AddComponent<Tilemap>();
-        manager.tiles = Enumerable.Range(0, 12).Select(i => (TileBase)Asset<Tile>("Tile" + i)).ToArray();
-        manager.width = manager.height = 10;
-        manager.mapLength = 8;
-        manager.scaleX = manager.scaleY = 48;
-        manager.gm = gm;
-        manager.playerIcon = Obj("PlayerIcon").transform;
-        manager.floors = new FloorObject[floorCount];
-        for (int f = 0; f < floorCount; f++)
-        {
-            var floor = manager.floors[f] = Asset<FloorObject>("Floor" + f);
-            floor.rooms = new[] { AddRoom(Prefab($"F{f}-Normal")).gameObject };
-            floor.bossRooms = new[] { AddRoom(Prefab($"F{f}-Boss")).gameObject };
-            floor.specialRooms = Enumerable.Range(6, 6).Select(i => AddRoom(Prefab($"F{f}-Special{i}"), i).gameObject).ToArray();
-        }
+        base.BuildLevel(floorCount);
+        confiner = GameObject.Find("Virtual Camera").GetComponent<CinemachineConfiner>();
     }
 
     private void AssertFloor(int f)

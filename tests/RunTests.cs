@@ -13,7 +13,6 @@ public class RunTests : ArenaTest
     private PlayerMovement pm;
     private GameOverManager gm;
     private LeaderboardManager lm;
-    private Image veil;
 
     // ---- J22 ----
     private void BuildRun()
