@@ -22,7 +22,6 @@ namespace UnityEngine
         public bool isPlaying => playing;
         public void Play() => playing = true;
         public void Pause() => playing = false;
-        public void Stop() => playing = false;
     }
 
     public class AudioListener : Behaviour

@@ -4,7 +4,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 using StandIn;
 
 namespace UnityEngine
@@ -163,7 +162,6 @@ namespace UnityEngine
     {
         [SerializeField] internal bool m_Enabled = true;
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isActiveAndEnabled => m_Enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -222,7 +220,6 @@ namespace UnityEngine
 
         public Vector3 lossyScale => parentTransform == null ? localScl : Vector3.Scale(parentTransform.lossyScale, localScl);
         public Vector3 localPosition { get => localPos; set => localPos = value; }
-        public Quaternion localRotation { get => localRot; set => localRot = value; }
         public Vector3 localScale { get => localScl; set => localScl = value; }
         public Vector3 position
         {
@@ -237,7 +234,6 @@ namespace UnityEngine
         public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 localEulerAngles { get => localRot.eulerAngles; set => localRot = Quaternion.Euler(value); }
         public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 TransformPoint(Vector3 p) => position + rotation * Vector3.Scale(lossyScale, p);
         public Vector3 InverseTransformPoint(Vector3 p)
@@ -275,14 +271,12 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
-        public static float unscaledTime { get; internal set; }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static int frameCount { get; internal set; }
         private static float scale = 1f;
         public static float timeScale { get => scale; set => scale = Mathf.Clamp(value, 0f, 100f); }
-        internal static void Reset() { deltaTime = unscaledDeltaTime = time = unscaledTime = 0; frameCount = 0; scale = 1; fixedDeltaTime = 0.02f; }
+        internal static void Reset() { deltaTime = time = 0; frameCount = 0; scale = 1; fixedDeltaTime = 0.02f; }
     }
 
     public enum KeyCode
@@ -324,7 +318,6 @@ namespace UnityEngine
         public static bool GetKeyDown(string name) => downThisFrame.Contains(Normalize(name));
         public static bool GetKeyDown(KeyCode key) => downThisFrame.Contains(KeyName(key));
         public static bool GetMouseButton(int button) => held.Contains("mouse " + button);
-        public static bool GetMouseButtonDown(int button) => downThisFrame.Contains("mouse " + button);
         public static float GetAxisRaw(string axis)
         {
             float v = 0;
@@ -333,7 +326,6 @@ namespace UnityEngine
             else throw new ArgumentException("Input Axis " + axis + " is not setup.");
             return v;
         }
-        public static float GetAxis(string axis) => GetAxisRaw(axis);
         internal static void Reset() { held.Clear(); pressedSinceFrame.Clear(); downThisFrame.Clear(); mousePosition = Vector3.zero; }
     }
 
@@ -426,10 +418,8 @@ namespace UnityEngine
     }
 
     [AttributeUsage(AttributeTargets.Field)] public sealed class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class HideInInspector : Attribute { }
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
     public sealed class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public sealed class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Field)] public sealed class TextAreaAttribute : Attribute { public TextAreaAttribute() { } public TextAreaAttribute(int minLines, int maxLines) { } }
     [AttributeUsage(AttributeTargets.Class)] public sealed class CreateAssetMenuAttribute : Attribute { public string menuName { get; set; } public string fileName { get; set; } }
@@ -438,7 +428,7 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public class AsyncOperation : YieldInstruction { public bool isDone { get; internal set; } }
+    public class AsyncOperation : YieldInstruction { }
 
     /// A load runs after the frame: the scene's objects are destroyed and the host's builder for that name runs.
     public static class SceneManager
@@ -448,7 +438,6 @@ namespace UnityEngine.SceneManagement
             Host.PendingScene = sceneName;
             return new AsyncOperation();
         }
-        public static void LoadScene(string sceneName) => Host.PendingScene = sceneName;
     }
 }
 

@@ -125,7 +125,6 @@ namespace StandIn
             Time.frameCount++;
             Input.downThisFrame = new HashSet<string>(Input.pressedSinceFrame);
             Input.pressedSinceFrame.Clear();
-            Time.unscaledDeltaTime = dt; Time.unscaledTime += dt;
             Time.deltaTime = dt * Time.timeScale;
             Time.time += Time.deltaTime;
 

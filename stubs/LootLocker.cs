@@ -8,19 +8,14 @@ namespace LootLocker.Requests
     public class LootLockerResponse
     {
         public bool success;
-        public string errorMessage;
     }
 
     public class LootLockerGuestSessionResponse : LootLockerResponse
     {
         public int player_id;
-        public string session_token;
     }
 
-    public class PlayerNameResponse : LootLockerResponse
-    {
-        public string name;
-    }
+    public class PlayerNameResponse : LootLockerResponse { }
 
     public class LootLockerPlayer
     {
@@ -30,18 +25,11 @@ namespace LootLocker.Requests
 
     public class LootLockerLeaderboardMember
     {
-        public string member_id;
-        public int rank;
         public int score;
         public LootLockerPlayer player;
     }
 
-    public class LootLockerSubmitScoreResponse : LootLockerResponse
-    {
-        public string member_id;
-        public int rank;
-        public int score;
-    }
+    public class LootLockerSubmitScoreResponse : LootLockerResponse { }
 
     public class LootLockerGetScoreListResponse : LootLockerResponse
     {
@@ -67,30 +55,29 @@ namespace LootLocker.Requests
                 playerNames[guestId] = "";
             }
             sessionActive = true;
-            onComplete?.Invoke(new LootLockerGuestSessionResponse { success = true, player_id = guestId, session_token = "guest-" + guestId });
+            onComplete?.Invoke(new LootLockerGuestSessionResponse { success = true, player_id = guestId });
         }
 
         public static void SetPlayerName(string name, Action<PlayerNameResponse> onComplete)
         {
             if (!sessionActive)
             {
-                onComplete?.Invoke(new PlayerNameResponse { success = false, errorMessage = "No active session" });
+                onComplete?.Invoke(new PlayerNameResponse { success = false });
                 return;
             }
             playerNames[guestId] = name ?? "";
-            onComplete?.Invoke(new PlayerNameResponse { success = true, name = playerNames[guestId] });
+            onComplete?.Invoke(new PlayerNameResponse { success = true });
         }
 
         public static void SubmitScore(string memberId, int score, string leaderboardKey, Action<LootLockerSubmitScoreResponse> onComplete)
         {
             if (!sessionActive || string.IsNullOrEmpty(leaderboardKey))
             {
-                onComplete?.Invoke(new LootLockerSubmitScoreResponse { success = false, errorMessage = sessionActive ? "No leaderboard key" : "No active session" });
+                onComplete?.Invoke(new LootLockerSubmitScoreResponse { success = false });
                 return;
             }
             Put(leaderboardKey, memberId, score);
-            int rank = Sorted(leaderboardKey).FindIndex(e => e.memberId == memberId) + 1;
-            onComplete?.Invoke(new LootLockerSubmitScoreResponse { success = true, member_id = memberId, rank = rank, score = score });
+            onComplete?.Invoke(new LootLockerSubmitScoreResponse { success = true });
         }
 
         public static void GetScoreList(string leaderboardKey, int count, int after, Action<LootLockerGetScoreListResponse> onComplete)
@@ -104,7 +91,7 @@ namespace LootLocker.Requests
                 string pname = playerNames.TryGetValue(pid, out string n) ? n : "";
                 items.Add(new LootLockerLeaderboardMember
                 {
-                    member_id = e.memberId, rank = i + 1, score = e.score,
+                    score = e.score,
                     player = new LootLockerPlayer { id = pid, name = pname ?? "" }
                 });
             }

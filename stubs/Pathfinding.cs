@@ -7,12 +7,10 @@ using UnityEngine;
 public class AstarPath : MonoBehaviour
 {
     public int scanCount;
-    public float lastScanTime = -1f;
 
     public void Scan()
     {
         scanCount++;
-        lastScanTime = Time.time;
     }
 }
 

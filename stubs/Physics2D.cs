@@ -29,7 +29,6 @@ namespace UnityEngine
             for (int i = 0; i < 32; i++) if (names[i] == layerName) return i;
             return -1;
         }
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? names[layer] ?? "" : "";
         public static int GetMask(params string[] layerNames)
         {
             int m = 0;
@@ -98,8 +97,6 @@ namespace UnityEngine
         }
     }
 
-    public enum ForceMode2D { Force, Impulse }
-
     public sealed class Rigidbody2D : Component
     {
         [SerializeField] private Vector2 m_Velocity;
@@ -111,13 +108,7 @@ namespace UnityEngine
         public float drag { get => m_Drag; set => m_Drag = value; }
         /// Kept, but this top-down stand-in applies no gravity.
         public float gravityScale { get => m_GravityScale; set => m_GravityScale = value; }
-        public float mass { get => m_Mass; set => m_Mass = value; }
-        public Vector2 position => transform.position;
-        public void AddForce(Vector2 force, ForceMode2D mode = ForceMode2D.Force)
-        {
-            if (mode == ForceMode2D.Impulse) m_Velocity += force / m_Mass;
-            else pendingForce += force;
-        }
+        public void AddForce(Vector2 force) => pendingForce += force;
         internal void Step(float dt)
         {
             m_Velocity += pendingForce * dt / m_Mass;
@@ -130,10 +121,7 @@ namespace UnityEngine
     public class Collision2D
     {
         public Collider2D collider { get; internal set; }
-        public Collider2D otherCollider { get; internal set; }
-        public Rigidbody2D rigidbody => collider.attachedRigidbody;
         public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
     }
 
     public static class Physics2D
@@ -144,7 +132,6 @@ namespace UnityEngine
         internal static void Reset() { Array.Clear(ignored, 0, ignored.Length); contacts.Clear(); }
 
         public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true) { ignored[layer1, layer2] = ignore; ignored[layer2, layer1] = ignore; }
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => ignored[layer1, layer2];
 
         internal static List<Collider2D> LiveColliders()
         {
@@ -201,8 +188,8 @@ namespace UnityEngine
                 }
                 else
                 {
-                    Host.SendMessage(a.gameObject, "OnCollisionEnter2D", new Collision2D { collider = b, otherCollider = a });
-                    Host.SendMessage(b.gameObject, "OnCollisionEnter2D", new Collision2D { collider = a, otherCollider = b });
+                    Host.SendMessage(a.gameObject, "OnCollisionEnter2D", new Collision2D { collider = b });
+                    Host.SendMessage(b.gameObject, "OnCollisionEnter2D", new Collision2D { collider = a });
                 }
             }
         }

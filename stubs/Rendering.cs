@@ -30,7 +30,6 @@ namespace UnityEngine
         private bool playing;
         public bool isPlaying => playing;
         public void Play() => playing = true;
-        public void Stop() => playing = false;
     }
 
     public static class Gizmos
@@ -45,6 +44,5 @@ namespace UnityEngine.Rendering.Universal
     public class Light2D : MonoBehaviour
     {
         public float intensity = 1f;
-        public Color color = new Color(1f, 1f, 1f, 1f);
     }
 }

@@ -34,6 +34,5 @@ namespace TMPro
             }
         }
 
-        public void SetTextWithoutNotify(string input) => m_Text = input ?? "";
     }
 }

@@ -48,7 +48,6 @@ namespace UnityEngine.Tilemaps
                         SetTile(new Vector3Int(bounds.xMin + x, bounds.yMin + y, bounds.zMin + z), tileArray[x + y * sx + z * sx * sy]);
         }
 
-        public void ClearAllTiles() => cells.Clear();
 
         public BoundsInt cellBounds
         {
