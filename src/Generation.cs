@@ -94,6 +94,12 @@ public class Generation : MonoBehaviour
         {
             DrawRoomsAndCorridors();
         }
+
+        TilemapCombiner combiner = FindObjectOfType<TilemapCombiner>();
+        if (combiner != null)
+        {
+            combiner.OnRoomGenerationComplete();
+        }
     }
 
     private void SplitRecursively(BSPNode node, int iteration)

@@ -412,6 +412,10 @@ public class PlayerMovement : MonoBehaviour
         GameObject swingAnim = Instantiate(swingAnimation[Random.Range(0, swingAnimation.Length)], attackPos, orig);
         swingAnim.transform.localScale = new Vector3(1,1,1) * swingSizeMult * swingMultiplier;
         Destroy(swingAnim, 0.2f);
+        WeaponController weapon = swingAnim.GetComponent<WeaponController>();
+        if (weapon != null) {
+            weapon.StartSwing();
+        }
 
         float damageMult = 1;
         float adddamageCrit = 0;

@@ -398,6 +398,12 @@ public class BossTests : ArenaTest
         Host.Run(0.1f);
         Assert.False(sword.IsSwinging()); // swingDuration 0.3 s
         Assert.Equal(0f, sword.GetDamage());
+
+        // The player's swing starts the weapon it carries.
+        Host.Build(() => Player().swingAnimation[0].AddComponent<WeaponController>());
+        Host.Press("mouse0");
+        Host.Frame();
+        Assert.Equal(10f, GameObject.Find("Swing(Clone)").GetComponent<WeaponController>().GetDamage());
     }
 
     [Fact]

@@ -147,10 +147,8 @@ public class GeneratorTests : GameTest
             target.SetTile(new Vector3Int(-5, -5), wallTile);
             combiner = Obj("Combiner").AddComponent<TilemapCombiner>();
         });
-        Host.Frame();
+        Host.Frame(); // the generator hands on to the combiner, which waits a frame
         Assert.Same(target, combiner.targetTilemap);
-
-        combiner.OnRoomGenerationComplete();
         Assert.Empty(Cells(target, roomTile));
         Host.Frame();
         var rooms = gen.GetCreatedRoomObjects();
