@@ -1,13 +1,17 @@
-// The start: does the Unity player's part for the game's scenes (Scenes.cs). It reads one command a line
-// from standard input, acts on the real components as a player would and runs frames of 1/60 s; `look`
-// prints what the scene shows. An optional first argument seeds Random.
+// The start: does the Unity player's and editor's part for the game's scenes (Scenes.cs). It reads one
+// command a line from standard input, acts on the real components as a player would, runs the editor's
+// context menu items and frames of 1/60 s; `look` prints what the scene shows. An optional first argument
+// seeds Random.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using StandIn;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Rendering.Universal;
+using UnityEngine.Tilemaps;
 using UnityEngine.UI;
 using UObject = UnityEngine.Object;
 
@@ -15,16 +19,21 @@ public static class Program
 {
     const string Commands =
 @"Commands (one a line; time runs only in hold and wait, in frames of 1/60 s):
-  Menu:  difficulty N (0 Easy, 1 Normal, 2 Hard) | panel N (0 main, 1 settings, 2 leaderboard)
-         name TEXT | music V | sfx V (volumes 0 to 1) | play | quit
-  Game:  hold KEYS SECONDS   hold keys down, e.g. hold d 1.5, hold w mouse0 2
-                             w a s d move, mouse0 attacks toward the pointer, mouse1 dashes,
-                             e takes an item in reach, space dash slash, q whirlwind, f dilation orb,
-                             l leaves to the menu
-         aim X Y             put the pointer at world X, Y (attacks and dashes go toward it)
-         wait SECONDS
-  Both:  look (what the screen shows) | help";
-    const string Short = "Commands: hold KEYS SECONDS, aim X Y, wait SECONDS, look, difficulty N, panel N, name TEXT, music V, sfx V, play, quit, help";
+  Menu:   difficulty N (0 Easy, 1 Normal, 2 Hard) | panel N (0 main, 1 settings, 2 leaderboard)
+          name TEXT | music V | sfx V (volumes 0 to 1) | play | quit
+  Game:   hold KEYS SECONDS   hold keys down, e.g. hold d 1.5, hold w mouse0 2
+                              w a s d move, mouse0 attacks toward the pointer, mouse1 dashes,
+                              e takes an item in reach, space dash slash, q whirlwind, f dilation orb,
+                              l leaves to the menu
+          aim X Y             put the pointer at world X, Y (attacks and dashes go toward it)
+  Editor: open SCENE          load and play a scene: MenuScene, SampleScene, GenerationScene,
+                              FloorProcessScene or HealthScene
+          menu OBJECT ITEM    run a context menu item of a component on the object,
+                              e.g. menu Generator Generate Dungeon
+          click LABEL         click an on-screen button, e.g. click Test Examples
+  All:    hold KEYS SECONDS (HealthScene: q, e, r) | wait SECONDS | look (what the screen shows) | help";
+    const string Short = "Commands: hold KEYS SECONDS, aim X Y, wait SECONDS, look, difficulty N, panel N, name TEXT, music V, sfx V, play, quit, open SCENE, menu OBJECT ITEM, click LABEL, help";
+    static readonly string[] SceneNames = { "MenuScene", "SampleScene", "GenerationScene", "FloorProcessScene", "HealthScene" };
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
 
     public static void Main(string[] args)
@@ -36,6 +45,9 @@ public static class Program
         Host.LogWriter = line => Console.WriteLine("  log: " + line);
         Host.RegisterScene("MenuScene", Scenes.Menu);
         Host.RegisterScene("SampleScene", Scenes.Game);
+        Host.RegisterScene("GenerationScene", Scenes.GenerationScene);
+        Host.RegisterScene("FloorProcessScene", Scenes.FloorProcessScene);
+        Host.RegisterScene("HealthScene", Scenes.HealthScene);
         Host.LoadScene("MenuScene");
         Run(0);
         Console.WriteLine(Commands);
@@ -60,7 +72,23 @@ public static class Program
         switch (cmd)
         {
             case "help": Console.WriteLine(Commands); return;
-            case "look": if (inMenu) LookMenu(); else LookGame(); return;
+            case "look": if (inMenu) LookMenu(); else if (Host.ActiveScene == "SampleScene") LookGame(); else LookTools(); return;
+            case "open":
+                string name = w.Length == 2 ? SceneNames.FirstOrDefault(n => n.Equals(w[1], StringComparison.OrdinalIgnoreCase)) : null;
+                if (name == null) { Console.WriteLine("Usage: open SCENE, SCENE is one of " + string.Join(", ", SceneNames) + "."); return; }
+                Host.InEditor = true;   // played in the editor from here on
+                scene = null;
+                Host.LoadScene(name);
+                Run(2 / 60f);   // its Start, and what Start leaves for the next frame
+                return;
+            case "menu": ContextMenu(w); return;
+            case "click":
+                string label = w.Length > 1 ? line.Substring(line.IndexOf(' ') + 1).Trim() : "";
+                if (!Host.GuiLabels.Contains(label)) { Console.WriteLine(label == "" ? "Usage: click LABEL, e.g. click Test Examples" : $"No button '{label}' on the screen."); return; }
+                Host.Click(label);
+                Run(2 / 60f);
+                Console.WriteLine($"Clicked {label}.");
+                return;
             case "wait":
                 if (w.Length != 2 || !Number(w[1], out float wait) || wait <= 0) { Console.WriteLine("Usage: wait SECONDS, e.g. wait 2"); return; }
                 Run(wait);
@@ -80,7 +108,12 @@ public static class Program
                 foreach (var k in keys) Host.Release(k);
                 return;
             case "difficulty": case "panel": case "name": case "music": case "sfx": case "play": case "quit":
-                if (!inMenu || mm == null) { Console.WriteLine($"'{cmd}' is a menu command; you're in the game (hold l 0.1 goes back to the menu)."); return; }
+                if (!inMenu || mm == null)
+                {
+                    Console.WriteLine($"'{cmd}' is a main menu command; you're in {Host.ActiveScene} ("
+                                      + (Host.ActiveScene == "SampleScene" ? "hold l 0.1" : "open MenuScene") + " goes back to the menu).");
+                    return;
+                }
                 Menu(mm, cmd, w, line);
                 return;
             default:
@@ -244,7 +277,18 @@ public static class Program
                 if (ps.item != null)
                     Console.WriteLine($"  Item: {ps.item.itemName} ({ps.item.rarity}: {ps.item.description}) at {P(ps.transform.position)}"
                                       + (ps.overlay.activeSelf ? ", in reach: hold e 0.1 takes it" : ""));
+            var crates = r.GetComponentsInChildren<global::Object>();
+            if (crates.Length > 0) Console.WriteLine("  Crates: " + string.Join("; ", crates.Select(c => $"{c.spr.sprite.name} at {P(c.transform.position)}")));
+            var torch = r.GetComponentInChildren<LightAnimator>();
+            if (torch != null)
+                Console.WriteLine($"  Torch at {P(torch.transform.position)}: {torch.gfx.sprite.name}, light {F(torch.GetComponent<Light2D>().intensity, "0.00")}; "
+                                  + $"its reflection shows {torch.GetComponentInChildren<Clone>().sprR.sprite?.name ?? "nothing"}");
         }
+        var numbers = Host.SceneObjects().Where(g => g.name == "Damage text(Clone)").Select(g => g.GetComponentInChildren<TextMeshProUGUI>())
+            .Select(t => t.text + (t.color == Color.yellow ? " crit" : ""));
+        var sounds = UObject.FindObjectsOfType<AudioSource>().Where(a => a.name == "PlaySound" && a.isPlaying).Select(a => $"{a.clip.name} at {F(a.volume, "0.00")}");
+        var shots = UObject.FindObjectsOfType<BossProjectile>().GroupBy(b => b.name.Replace("(Clone)", "").ToLowerInvariant()).Select(g => $"{g.Count()} {g.Key}");
+        Console.WriteLine($"Effects: damage numbers {List(numbers)}; sounds playing {List(sounds)}; boss shots in flight {List(shots)}");
         Console.WriteLine("Held items: " + (pm.pickupItems.Count == 0 ? "none" : string.Join(", ", pm.pickupItems.Select(i => i.itemName))));
         var charge = UObject.FindObjectOfType<itemCharge>();
         Console.WriteLine("Abilities: " + string.Join(", ", Enumerable.Range(0, charge.keyInputs.Length).Select(i =>
@@ -282,7 +326,71 @@ public static class Program
         return $"{go.name.Replace("(Clone)", "")} health {hp} at {P(go.transform.position)}" + (go.activeSelf ? "" : " (asleep until you come near)");
     }
 
+    // ---------------------------------------------------------------- the editor's context menu
+    static void ContextMenu(string[] w)
+    {
+        var items = Host.SceneObjects().SelectMany(go => go.GetComponentsInChildren<MonoBehaviour>().Where(c => c.gameObject == go))
+            .SelectMany(c => c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .Select(m => (c, m, item: m.GetCustomAttribute<UnityEngine.ContextMenu>()?.menuItem)).Where(x => x.item != null)).ToList();
+        if (w.Length < 3) { Console.WriteLine("Usage: menu OBJECT ITEM, e.g. menu Generator Generate Dungeon"); return; }
+        string item = string.Join(" ", w.Skip(2));
+        var own = items.Where(x => x.c.name.Equals(w[1], StringComparison.OrdinalIgnoreCase)).ToList();
+        if (own.Count == 0) { Console.WriteLine($"No object '{w[1]}' with menu items here; objects with them: " + (items.Count == 0 ? "none" : string.Join(", ", items.Select(x => x.c.name).Distinct())) + "."); return; }
+        var (c, m, _) = own.FirstOrDefault(x => x.item.Equals(item, StringComparison.OrdinalIgnoreCase));
+        if (m == null) { Console.WriteLine($"{w[1]} has no menu item '{item}'; its items: {string.Join(", ", own.Select(x => x.item))}."); return; }
+        if (m.GetParameters().Length > 0) { Console.WriteLine($"{c.GetType().Name}.{m.Name} takes arguments, so its menu item '{item}' does nothing."); return; }
+        Console.WriteLine($"{c.GetType().Name}: {item}");
+        try { m.Invoke(c, null); }
+        catch (TargetInvocationException e) { Console.WriteLine("Error: " + e.InnerException.Message); }
+        Host.RunDestroys();   // the editor's update ends before the next frame
+        Run(0);
+    }
+
+    // ---------------------------------------------------------------- look in the component scenes
+    static void LookTools()
+    {
+        Console.WriteLine(Host.ActiveScene + ":");
+        var gen = UObject.FindObjectOfType<Generation>();
+        if (gen != null)
+        {
+            var rooms = gen.GetCreatedRoomObjects();
+            Console.WriteLine($"Rooms placed: {gen.GetRoomCount()}" + (rooms.Count == 0 ? "" : ": " + string.Join(", ", rooms.Select(r => r.name))));
+            foreach (var room in rooms)
+            {
+                var p = room.name.Split('_', 'x');   // Room_x_y_wxh
+                int width = int.Parse(p[3]), height = int.Parse(p[4]);
+                var data = room.GetComponent<RoomData>();
+                Console.WriteLine($"  {room.name}: RoomData {data.width}x{data.height} ({data.roomType}); placed in {width}x{height}: "
+                                  + $"fits {Yes(data.CanFitInSpace(width, height))}, suitable {Yes(data.IsSuitableForRoomSize(width, height))}, "
+                                  + $"exact {Yes(data.MatchesDimensions(width, height))}, close {Yes(data.IsCloseToDimensions(width, height))}");
+            }
+            // The scene's own tilemaps (room tilemaps are shown once combined), on one grid: up is +y.
+            var maps = UObject.FindObjectsOfType<Tilemap>().Where(t => t.transform.parent == null).ToList();
+            var all = maps.Select(t => t.cellBounds).Where(b => b.size.x > 0).ToList();
+            int x0 = all.Select(b => b.xMin).Append(0).Min(), x1 = all.Select(b => b.xMax).Append(gen.dungeonWidth).Max();
+            int y0 = all.Select(b => b.yMin).Append(0).Min(), y1 = all.Select(b => b.yMax).Append(gen.dungeonHeight).Max();
+            Console.WriteLine($"Tilemaps, cells x {x0}..{x1 - 1}, y {y0}..{y1 - 1} (" + string.Join(", ", Scenes.TileKinds.Select(k => k.sign + " " + k.name)) + "):");
+            Console.WriteLine("  " + string.Join(" ", maps.Select(m => ("[" + m.name + "]").PadRight(x1 - x0))));
+            for (int y = y1 - 1; y >= y0; y--)
+                Console.WriteLine("  " + string.Join(" ", maps.Select(map => new string(Enumerable.Range(x0, x1 - x0).Select(x =>
+                {
+                    var tile = map.GetTile(new Vector3Int(x, y, 0));
+                    return tile == null ? ' ' : Scenes.TileKinds.FirstOrDefault(k => k.name == tile.name).sign;
+                }).ToArray()))).TrimEnd());
+        }
+        var hs = UObject.FindObjectOfType<HealthSystem>();
+        if (hs != null)
+        {
+            Console.WriteLine($"Health {F(hs.currentHealth)}/{F(hs.maxHealth)}; hearts: "
+                              + string.Join(", ", hs.heartImages.Select(i => i == null ? "(missing)" : i.sprite == null ? "(blank)" : i.sprite.name)));
+            Console.WriteLine("On-screen panel: " + string.Join(" | ", Host.GuiLabels));
+        }
+    }
+
     // ---------------------------------------------------------------- helpers
+    static string Yes(bool b) => b ? "yes" : "no";
+    static string List(IEnumerable<string> items) =>
+        items.Any() ? string.Join(", ", items.GroupBy(i => i).Select(g => g.Count() > 1 ? $"{g.Count()} x {g.Key}" : g.Key)) : "none";
     static Component Boss(GameObject go) =>
         (Component)go.GetComponent<DroneBoss>() ?? (Component)go.GetComponent<CornerBoss>() ?? (Component)go.GetComponent<CatBoss>() ?? go.GetComponent<EnidBossController>();
     static Room RoomAt(RoomManager rm, Vector3 p) =>

@@ -1,12 +1,15 @@
-// The game's two scenes, built in code as the Unity editor's scene files would hold them: "MenuScene"
-// (difficulty, settings, leaderboard) and "SampleScene" (player, HUD, floors of rooms, bosses, shop).
-// Art is blank placeholder sprites and sounds; the numbers keep the game playable from typed commands.
+// The game's scenes, built in code as the Unity editor's scene files would hold them: "MenuScene"
+// (difficulty, settings, leaderboard), "SampleScene" (player, HUD, floors of rooms, bosses, shop) and the
+// component scenes "GenerationScene" (generator, tilemap combiner, tile tools), "FloorProcessScene" and
+// "HealthScene" (five-heart health). Art is blank placeholder sprites, sounds and tiles; the numbers keep the
+// game playable from typed commands.
 using System.Linq;
 using Cinemachine;
 using Pathfinding;
 using StandIn;
 using TMPro;
 using UnityEngine;
+using UnityEngine.Rendering.Universal;
 using UnityEngine.Tilemaps;
 using UnityEngine.UI;
 
@@ -107,14 +110,21 @@ public static class Scenes
         Host.SetField(bossShotScript, "lifetime", 4f);
         Host.SetField(bossShotScript, "r", 0.4f);
         Host.SetField(bossShotScript, "playerLayerMask", Mask(PlayerLayer));
+        var bouncingBossShot = Prefab("Bouncing boss shot", Shot);   // the room's walls reflect it
+        bouncingBossShot.AddComponent<Rigidbody2D>().gravityScale = 0;
+        var bouncingBossShotScript = bouncingBossShot.AddComponent<BouncingBossProjectile>();
+        Host.SetField(bouncingBossShotScript, "lifetime", 6f);
+        Host.SetField(bouncingBossShotScript, "playerLayerMask", Mask(PlayerLayer));
+        Host.SetField(bouncingBossShotScript, "bounceLayerMask", Mask(Wall));
         var bouncer = Prefab("Bouncing shot", Shot);
         bouncer.AddComponent<Rigidbody2D>().gravityScale = 0;
         var bouncerScript = bouncer.AddComponent<BouncingProjectile>();
         Host.SetField(bouncerScript, "lifetime", 6f);
         Host.SetField(bouncerScript, "playerLayerMask", Mask(PlayerLayer));
         var swing = Prefab("Swing");
-        swing.tag = "Weapon";   // EnidBossController takes damage from weapon-tagged triggers
+        swing.tag = "Weapon";   // EnidBossController takes the weapon's damage from weapon-tagged triggers
         swing.AddComponent<SpriteRenderer>().sprite = new Sprite("swing");
+        swing.AddComponent<WeaponController>();
         swing.AddComponent<Rigidbody2D>().gravityScale = 0;
         var swingCollider = swing.AddComponent<CircleCollider2D>();
         swingCollider.radius = 1f;
@@ -293,6 +303,7 @@ public static class Scenes
 
         // Rooms: 28 x 28 inside walls, doors 13.5 from the centre (Up, Right, Down, Left).
         Vector3[] dirs = { new Vector3(0, 1, 0), new Vector3(1, 0, 0), new Vector3(0, -1, 0), new Vector3(-1, 0, 0) };
+        var torchSprites = Enumerable.Range(0, 3).Select(i => new Sprite("torch_" + i)).ToArray();
         string[] doorNames = { "Up", "Right", "Down", "Left" };
         Room RoomPrefab(string name, int type, int enemies)
         {
@@ -327,6 +338,22 @@ public static class Scenes
             }
             room.enemySpawnLocation = new[] { (-7, 7), (7, 7), (-7, -7), (7, -7) }
                 .Select(p => Obj("Spawn point", p.Item1, p.Item2, go).transform).ToArray();
+            // A torch in the corner: cycling flame sprites, a flickering light and its reflection below it.
+            var torch = Obj("Torch", -12, 12, go);
+            var flame = torch.AddComponent<LightAnimator>();
+            flame.gfx = torch.AddComponent<SpriteRenderer>();
+            flame.gfx.sprite = torchSprites[0];
+            flame.spr = torchSprites;
+            flame.timeInterval = 0.25f;
+            var glow = torch.AddComponent<BadBezi>();
+            glow.l = torch.AddComponent<Light2D>();
+            glow.offset = 1;
+            glow.amplitude = 0.5f;
+            glow.waveLength = 2;
+            var reflection = Obj("Reflection", 0, -1, torch).AddComponent<Clone>();
+            reflection.target = torch;
+            reflection.sprite = true;
+            reflection.sprR = reflection.gameObject.AddComponent<SpriteRenderer>();
             return room;
         }
         void Crates(Room room)
@@ -383,7 +410,7 @@ public static class Scenes
             Host.SetField(boss, "particle", particles);
             Host.SetField(boss, "damageIndicator", Indicator(go));
             Host.SetField(boss, "rs", go.GetComponent<RingShooter>());
-            Host.SetField(boss, "projectilePrefab", bossShot);
+            Host.SetField(boss, "projectilePrefab", type == typeof(CatBoss) ? bouncingBossShot : bossShot);
             return room;
         }
 
@@ -449,5 +476,100 @@ public static class Scenes
         rm.floors = floors;
         rm.gm = gm;
         rm.playerIcon = marker.transform;
+    }
+
+    // ---------------------------------------------------------------- GenerationScene, FloorProcessScene
+    /// The tile kinds of the generator's scenes and the character `look` draws each with.
+    public static readonly (string name, char sign)[] TileKinds =
+        { ("Wall", '#'), ("Floor", '.'), ("Moss", ','), ("Cracks", ';'), ("Carpet", '='), ("Stone A", 'a'), ("Stone B", 'b') };
+
+    // A generator on "Generator" painting corridors on "Corridors", with a room prefab of each kind: a
+    // first-child tilemap (wall border, floor inside) and a RoomData of its size.
+    static Generation Generator(Tile[] tiles, bool onStart)
+    {
+        Tile wall = tiles[0], floor = tiles[1];
+        GameObject RoomPrefab(string name, int width, int height, bool special)
+        {
+            var go = Prefab(name);
+            var data = go.AddComponent<RoomData>();
+            data.width = width;
+            data.height = height;
+            data.isSpecialRoom = special;
+            data.roomType = special ? "Special" : "Standard";
+            data.minRoomSizeToUse = special ? 10 : 4;
+            data.maxRoomSizeToUse = special ? 20 : 15;
+            var map = Obj("Tiles", 0, 0, go).AddComponent<Tilemap>();
+            map.gameObject.AddComponent<TilemapRenderer>();
+            for (int x = 0; x < width; x++)
+                for (int y = 0; y < height; y++)
+                    map.SetTile(new Vector3Int(x, y, 0), x == 0 || y == 0 || x == width - 1 || y == height - 1 ? wall : floor);
+            return go;
+        }
+        var floorObject = Asset<FloorObject>("Floor 1");
+        floorObject.rooms = new[] { RoomPrefab("Room", 8, 6, false) };
+        floorObject.specialRooms = new[] { RoomPrefab("Hall", 14, 10, true) };
+        var gen = Obj("Generator").AddComponent<Generation>();
+        gen.dungeonWidth = 48;
+        gen.dungeonHeight = 32;
+        gen.minRoomSize = 4;
+        gen.maxRoomSize = 18;
+        gen.maxIterations = 3;
+        gen.targetTilemap = Obj("Corridors").AddComponent<Tilemap>();
+        gen.wallTile = wall;
+        gen.floorTile = floor;
+        gen.floorObject = floorObject;
+        gen.generateOnStart = onStart;
+        return gen;
+    }
+
+    static Tile[] Tiles() => TileKinds.Select(k => Asset<Tile>(k.name)).ToArray();
+
+    public static void GenerationScene()
+    {
+        var tiles = Tiles();
+        var gen = Generator(tiles, true);
+        var floorTilemap = Obj("FloorTilemap");
+        var floor = floorTilemap.AddComponent<Tilemap>();
+        floorTilemap.AddComponent<TilemapCombiner>();   // finds "FloorTilemap" itself
+        var floorReplacer = floorTilemap.AddComponent<FloorReplacer>();
+        floorReplacer.targetTilemap = floor;
+        floorReplacer.referenceTile = tiles[1];
+        floorReplacer.replacementTiles = new TileBase[] { tiles[1], tiles[2], tiles[3] };
+        // On the corridors: their floor carpeted into the floor tilemap, then their cells cycled through stone.
+        var tileReplacer = gen.targetTilemap.gameObject.AddComponent<TileReplacer>();
+        tileReplacer.sourceTilemap = gen.targetTilemap;
+        tileReplacer.targetTilemap = floor;
+        Host.SetField(tileReplacer, "referenceTiles", new TileBase[] { tiles[1], tiles[0] });
+        Host.SetField(tileReplacer, "replacementTiles", new TileBase[] { tiles[4], tiles[5] });
+        var batch = gen.targetTilemap.gameObject.AddComponent<TilemapBatchReplacer>();
+        batch.AddTilemap(gen.targetTilemap);
+        batch.AddReplacementTile(tiles[5]);
+        batch.AddReplacementTile(tiles[6]);
+    }
+
+    public static void FloorProcessScene()
+    {
+        var process = Obj("FloorProcess");
+        var combine = process.AddComponent<TileCombine>();
+        combine.targetTilemap = Obj("Combined").AddComponent<Tilemap>();
+        var fp = process.AddComponent<FloorProcess>();
+        fp.g = Generator(Tiles(), false);
+        fp.tc = combine;
+    }
+
+    // ---------------------------------------------------------------- HealthScene
+    public static void HealthScene()
+    {
+        var canvas = Obj("Canvas");
+        var health = canvas.AddComponent<HealthSystem>();
+        health.heartSprites = new[] { "empty", "quarter", "half", "three quarters", "full" }.Select(n => new Sprite("heart " + n)).ToArray();
+        canvas.AddComponent<HealthTester>().healthSystem = health;
+        var setup = Obj("Hearts", 0, 0, canvas).AddComponent<HealthUISetup>();
+        setup.heartContainer = setup.transform;
+        setup.heartPrefab = Prefab("Heart");
+        setup.heartPrefab.AddComponent<RectTransform>();
+        setup.heartPrefab.AddComponent<Image>();
+        setup.healthSystem = health;
+        setup.CreateHeartUI();   // as the editor ran it before the scene was saved
     }
 }

@@ -31,6 +31,8 @@ namespace StandIn
         public static bool QuitRequested { get; internal set; }
         public static string PendingScene { get; internal set; }
         public static string ActiveScene { get; private set; }
+        /// True when scenes are played in the editor (Application.isEditor), false in a player build.
+        public static bool InEditor;
 
         static partial void ResetPackages();
 
@@ -40,7 +42,7 @@ namespace StandIn
             foreach (var go in objects.ToArray()) DestroyObject(go);
             objects.Clear(); destroyQueue.Clear(); invokes.Clear(); coroutines.Clear(); scenes.Clear();
             Logs.Clear(); GuiLabels.Clear(); PendingClicks.Clear();
-            building = 0; fixedTimeLeft = 0; QuitRequested = false; PendingScene = null; ActiveScene = null;
+            building = 0; fixedTimeLeft = 0; QuitRequested = false; InEditor = false; PendingScene = null; ActiveScene = null;
             Time.Reset(); Input.Reset(); PlayerPrefs.DeleteAll(); LayerMask.Reset(); Physics2D.Reset();
             UnityEngine.Random.InitState(seed);
             ResetPackages();
@@ -352,7 +354,9 @@ namespace StandIn
             destroyQueue.Add((obj, t <= 0 ? -1f : Time.time + t));
         }
 
-        private static void RunDestroys()
+        /// Carries out the Destroy calls that are due, as the end of an update does; for code run between
+        /// frames, such as the editor's context menu.
+        public static void RunDestroys()
         {
             var due = destroyQueue.FindAll(d => d.time < 0 || d.time <= Time.time);
             destroyQueue.RemoveAll(d => d.time < 0 || d.time <= Time.time);
