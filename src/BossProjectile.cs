@@ -13,7 +13,7 @@ public class BossProjectile : MonoBehaviour
     [Header("Player Detection & Damage")]
     [SerializeField] private float r = 0.5f;
     [SerializeField] private LayerMask playerLayerMask = 1;
-    private bool hasDealtDamage = false;
+    protected bool hasDealtDamage = false;
 
     private void Start()
     {

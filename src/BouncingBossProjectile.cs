@@ -27,7 +27,6 @@ public class BouncingBossProjectile : BossProjectile
     private CircleCollider2D projectileCollider;
     private Vector2 lastPosition;
     private Vector2 lastVelocity;
-    private bool hasDealtDamage = false;
 
     private void Awake()
     {

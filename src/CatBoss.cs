@@ -22,6 +22,7 @@ public class CatBoss : MonoBehaviour
     public Transform[] movePositions;
     private Transform currentTarget;
     private bool isMoving = false;
+    private bool isDead = false;
     
     [Header("References")]
     public Room parentRoom;
@@ -249,6 +250,9 @@ public class CatBoss : MonoBehaviour
     
     private void Die()
     {
+        // Hits after the lethal one in the same frame find the boss already dead.
+        if (isDead) return;
+        isDead = true;
         // Handle death
         if (parentRoom != null)
         {

@@ -22,6 +22,7 @@ public class CornerBoss : MonoBehaviour
     public Transform[] movePositions;
     private Transform currentTarget;
     private bool isMoving = false;
+    private bool isDead = false;
     
     [Header("References")]
     public Room parentRoom;
@@ -228,6 +229,9 @@ public class CornerBoss : MonoBehaviour
     
     private void Die()
     {
+        // Hits after the lethal one in the same frame find the boss already dead.
+        if (isDead) return;
+        isDead = true;
         if (parentRoom != null)
         {
             parentRoom.CompletedFloor();

@@ -23,6 +23,7 @@ public class DroneBoss : MonoBehaviour
     public float moveSpeed = 5f;
     private Transform currentTarget;
     private bool isMoving = false;
+    private bool isDead = false;
     
     [Header("References")]
     public Room parentRoom;          
@@ -230,8 +231,8 @@ public class DroneBoss : MonoBehaviour
     }
     
     /// <summary>
-    /// No invulnerability window, so every hit in a frame counts and can call Die more than once
-    /// before the object is destroyed.
+    /// No invulnerability window, so every hit in a frame counts; Die runs only once before the
+    /// object is destroyed.
     /// </summary>
     public void TakeDamage(float damage, bool isCrit)
     {
@@ -257,6 +258,9 @@ public class DroneBoss : MonoBehaviour
     /// </summary>
     private void Die()
     {
+        // Hits after the lethal one in the same frame find the boss already dead.
+        if (isDead) return;
+        isDead = true;
         // Call parent room's CompletedFloor
         if (parentRoom != null)
         {

@@ -21,6 +21,7 @@ public class Enemy : MonoBehaviour
     Path path;
     int currentWaypoint = 0;
     bool reachedEndofPath = false;
+    bool dead = false;
     public float speed;
     public float nextWaypointDistance;
     public RotateTowards r;
@@ -52,6 +53,9 @@ public class Enemy : MonoBehaviour
     }
     private void Die()
     {
+        // A second hit before the deferred Destroy must not complete the floor again.
+        if (dead) return;
+        dead = true;
         // The last enemy removed from the room's list completes the floor.
         parent.enemiesList.Remove(gameObject);
         if(parent.enemiesList.Count==0){
@@ -81,6 +85,7 @@ public class Enemy : MonoBehaviour
         if (currentWaypoint >= path.vectorPath.Count)
         {
             reachedEndofPath = true;
+            rb.velocity = Vector2.zero;
             return;
         }
         

@@ -48,9 +48,10 @@ public class EnemyProjectile : MonoBehaviour
             }else{
                 ammo = maxammo;
                 timer+=5;
+                trigg = false;
             }
         }
-        // trigg makes the warmup play once per shot cycle; Shoot clears it.
+        // trigg makes the warmup play once per shot cycle; a shot or a reload clears it.
         if (timer <= delay[1] && trigg == false)
         {
             ShootWarmup();

@@ -89,7 +89,7 @@ public class HealthSystem : MonoBehaviour
                 // Partial heart - calculate which partial state
                 float healthInHeart = currentHealth - heartMinHealth;
                 float heartFillPercentage = healthInHeart / healthPerHeart;
-                int spriteIndex = Mathf.FloorToInt(heartFillPercentage * 4f) + 1;
+                int spriteIndex = Mathf.FloorToInt(heartFillPercentage * 4f);
                 spriteIndex = Mathf.Clamp(spriteIndex, 1, 4);
                 heartImages[i].sprite = heartSprites[spriteIndex];
             }

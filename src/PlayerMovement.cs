@@ -143,7 +143,7 @@ public class PlayerMovement : MonoBehaviour
             thunderStrikeChance += pickupItem.thunderStrikeChance;
             attackSpeedMult *= pickupItem.attackSpeedMult;
             lifelineAttackSpeed *= pickupItem.lifelineAttackSpeed;
-            attackSpeedPerProjectile *= pickupItem.attackSpeedPerProjectile;
+            attackSpeedPerProjectile += pickupItem.attackSpeedPerProjectile;
             parryReductionMult += pickupItem.parryReductionMult;
             swingSizeMult *= pickupItem.swingSizeMult;
             swingArcMult *= pickupItem.swingArcMult;

@@ -90,9 +90,9 @@ public class Room : MonoBehaviour
     {        
         for(int i = 0; i < enemiesCount; i++)
         {
-            // Any exception stops the remaining spawns, for example an empty enemies or spawn
-            // array. A prefab without Enemy throws after being added to enemiesList, so that enemy
-            // stays in the list without a parent.
+            // Any exception is logged and stops the remaining spawns, for example an empty enemies or
+            // spawn array. A prefab without Enemy throws after being added to enemiesList, so that
+            // enemy stays in the list without a parent.
             try
             {
                 // Parented to the room so it moves and is destroyed with it.
@@ -108,8 +108,9 @@ public class Room : MonoBehaviour
                 // Spreads values over [0, 1). Example: 4 enemies get 0, 0.25, 0.5 and 0.75.
                 script.offcenter = (1f /enemiesCount) * i;
             }
-            catch (System.Exception)
+            catch (System.Exception e)
             {
+                Debug.LogException(e);
                 break;
             }
         }

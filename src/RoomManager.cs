@@ -119,7 +119,7 @@ public class RoomManager : MonoBehaviour
                 float tempD = Vector3.Distance(new Vector3Int(dx, dy, 0) + randPos, new Vector3(width / 2f, height / 2f));
                 SetTile(randPos + new Vector3Int(dx, dy, 0), 1);
                 bs = randPos + new Vector3Int(dx, dy, 0);
-                if (tempD > distance)
+                if (tempD >= distance)
                 {
                     distance = tempD;
                     x = dx;
@@ -165,7 +165,7 @@ public class RoomManager : MonoBehaviour
     private Vector3Int GenerateTile(Vector3Int entranceTile, int v, bool n)
     {
         // With no empty neighbour, Random.Range(0, 0) returns 0 and indexing the empty list
-        // throws. The catch then returns the origin cell, so the path can restart at (0,0,0).
+        // throws. The catch then keeps the walk on this cell, which the last step still marks.
         try
         {
             var neigbours = Neigbours(entranceTile);
@@ -240,7 +240,11 @@ public class RoomManager : MonoBehaviour
         }
         catch (Exception)
         {
-            return new Vector3Int(0, 0, 0);
+            if (v >= 1 & n == true)
+            {
+                SetTile(entranceTile, 5 + v);
+            }
+            return entranceTile;
         }
     }
     /// <summary>

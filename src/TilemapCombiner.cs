@@ -240,19 +240,19 @@ public class TilemapCombiner : MonoBehaviour
         );
         
         // Count non-null tiles
+        TileBase[] targetTiles = targetTilemap.GetTilesBlock(targetBounds);
         int tilesToCopy = 0;
         for (int i = 0; i < sourceTiles.Length; i++)
         {
-            // The count only feeds the return value. The block copy below writes every cell.
+            // Empty source cells take the target's tile, so the block copy below keeps what an
+            // earlier room left where bounds overlap.
             if (sourceTiles[i] != null) tilesToCopy++;
+            else sourceTiles[i] = targetTiles[i];
         }
         
         // Copy tiles to target tilemap
         if (tilesToCopy > 0)
         {
-            // The whole block is written, nulls included. Empty source cells inside the bounds
-            // therefore erase target cells, so a later room can clear parts of an earlier one
-            // where bounds overlap.
             targetTilemap.SetTilesBlock(targetBounds, sourceTiles);
         }
         
@@ -274,6 +274,21 @@ public class TilemapCombiner : MonoBehaviour
             // preserving GameObjects.
             TilemapRenderer[] roomRenderers = roomObject.GetComponentsInChildren<TilemapRenderer>();
             
+            // Clean up the TilemapRenderers first if preserving GameObjects, since a tilemap can't
+            // be removed while its renderer depends on it.
+            if (preserveRoomGameObjects)
+            {
+                foreach (TilemapRenderer renderer in roomRenderers)
+                {
+                    // targetTilemap is non-null here, because CombineAllRoomTilemaps returns early
+                    // when it is null.
+                    if (renderer.gameObject != targetTilemap.gameObject)
+                    {
+                        DestroyImmediate(renderer);
+                    }
+                }
+            }
+            
             // Remove or disable tilemaps
             foreach (Tilemap tilemap in roomTilemaps)
             {
@@ -290,20 +305,6 @@ public class TilemapCombiner : MonoBehaviour
                     // Remove the entire GameObject
                     DestroyImmediate(tilemap.gameObject);
                     tilemapsRemoved++;
-                }
-            }
-            
-            // Clean up any remaining TilemapRenderers if preserving GameObjects
-            if (preserveRoomGameObjects)
-            {
-                foreach (TilemapRenderer renderer in roomRenderers)
-                {
-                    // targetTilemap is non-null here, because CombineAllRoomTilemaps returns early
-                    // when it is null.
-                    if (renderer.gameObject != targetTilemap.gameObject)
-                    {
-                        DestroyImmediate(renderer);
-                    }
                 }
             }
         }

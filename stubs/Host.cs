@@ -370,6 +370,12 @@ namespace StandIn
             else if (obj is Transform tr) DestroyObject(tr.gameObject);
             else if (obj is Component c)
             {
+                // A tilemap renderer needs its tilemap: the tilemap can't go while the renderer is there.
+                if (c is UnityEngine.Tilemaps.Tilemap && c.GetComponent<UnityEngine.Tilemaps.TilemapRenderer>() != null)
+                {
+                    Debug.LogError("Can't remove the Tilemap: the TilemapRenderer on " + c.gameObject.name + " depends on it");
+                    return;
+                }
                 if (c is MonoBehaviour m && m.awoken) Call(m, "OnDestroy");
                 c.destroyed = true;
                 c.gameObject.components.Remove(c);

@@ -78,6 +78,7 @@ public class BossTests : ArenaTest
         Assert.Equal("12", text.text);
         Assert.Equal(Color.red, text.color); // crit colour
         hit.TakeDamage(20f);
+        hit.TakeDamage(20f); // a second hit in the same frame dies no second time
         Assert.True(room.completed);
         Host.Frame();
         Assert.True(boss == null);
@@ -333,6 +334,13 @@ public class BossTests : ArenaTest
         Near(new Vector3(-8, 0, 0), bouncer.velocity); // reflected off the right wall, damped
         Host.Run(0.5f);
         Near(new Vector3(6.4f, 0, 0), bouncer.velocity);
+
+        // Both player checks, the fixed step's and the inherited frame's, see the default layer.
+        pm.gameObject.layer = 0;
+        Bouncer(true, 0);
+        Host.Frame(0.02f); // a fixed step, then the frame's update
+        Host.Run(0.5f);
+        Assert.Equal(75f, pm.currentHealth); // hurt once
     }
 
     [Fact]

@@ -9,22 +9,31 @@ public class FloorGenerationTests : GameTest
     private GameObject player;
     private AstarPath astar;
 
-    private void BuildScene()
+    private void BuildScene(int mapLength)
     {
         Host.Build(() =>
         {
             player = Obj("Player", 1000, 1000);
-            BuildLevel(1);
+            BuildLevel(1, mapLength);
         });
         astar = GameObject.Find("AstarPathfinding").GetComponent<AstarPath>();
     }
 
     private int TileIndex(int i, int j) => System.Array.IndexOf(manager.tiles, manager.roomMap.GetTile(new Vector3Int(i, j, 0)));
 
-    [Fact]
-    public void J6_FloorGeneration()
+    [Theory]
+    [InlineData(8, false)]
+    [InlineData(8, true)] // the boss cell lands on the grid's centre
+    [InlineData(100, false)] // the walk gets stuck long before its last step
+    public void J6_FloorGeneration(int mapLength, bool bossAtCentre)
     {
-        BuildScene();
+        if (bossAtCentre)
+        {
+            int seed = 0;
+            do Random.InitState(++seed); while (Random.Range(1, 7) != 5 || Random.Range(1, 7) != 5);
+            Random.InitState(seed);
+        }
+        BuildScene(mapLength);
         Host.Frame();
 
         Assert.Equal(1f, veil.color.a);
@@ -47,7 +56,9 @@ public class FloorGenerationTests : GameTest
         int occupied = 0;
         for (int i = 0; i < 10; i++) for (int j = 0; j < 10; j++) if (TileIndex(i, j) > 0) occupied++;
         Assert.Equal(occupied, cells);
-        Assert.True(manager.roomsObject.Single(r => r.tileRoom == manager.bs).isBoss);
+        var boss = manager.roomsObject.Single(r => r.tileRoom == manager.bs);
+        Assert.True(boss.isBoss);
+        Assert.NotEmpty(boss.directions); // it opens toward the walk
         Assert.StartsWith("F0-Boss", manager.roomsObject.Single(r => r.tileRoom == manager.bs).name);
         var start = manager.roomsObject.Single(r => r.name.StartsWith("F0-Special11"));
         Assert.Equal(11, TileIndex(start.tileRoom.x, start.tileRoom.y));

@@ -186,7 +186,8 @@ public class GeneratorTests : GameTest
             room = Source("Room A", 10);
             vault = Source("Vault", 20);
             vault.AddComponent<RoomData>();
-            hall = Source("Hall", 30);
+            hall = Source("Hall", 19);
+            hall.GetComponentInChildren<Tilemap>().SetTile(new Vector3Int(1, 1), roomTile);
             Source("Room B", 40, tiles: false);
         });
         Host.Frame();
@@ -198,9 +199,9 @@ public class GeneratorTests : GameTest
         Assert.Equal(0, room.transform.childCount + vault.transform.childCount);
         Assert.Equal(1, hall.transform.childCount);
 
-        // Named rooms only: no clearing, no clean-up.
+        // Named rooms only: no clearing, no clean-up; the hall's empty cell keeps the vault's tile.
         combiner.CombineSpecificRooms(new[] { hall, null });
-        Assert.Equal(3, Cells(corridors, roomTile).Count);
+        Assert.Equal(4, Cells(corridors, roomTile).Count);
         Assert.NotNull(hall.GetComponentInChildren<Tilemap>());
     }
 

@@ -88,7 +88,7 @@ public class HealthSystemTests : GameTest
         void Key(string key) { Host.Press(key); Host.Frame(); Host.Release(key); }
         Key("q");
         Key("q");
-        Assert.Equal("44443", Hearts());
+        Assert.Equal("44442", Hearts()); // 90: the last heart half full
         Assert.Equal(new[] { "Current Health: 90.0", "Health %: 90.0%", "Is Alive: True", "Is Full Health: False", "Controls:",
             "Q - Take 5 damage", "E - Heal 3", "R - Set health to 50", "Test Examples" }, Host.GuiLabels);
         Key("e");
@@ -99,12 +99,12 @@ public class HealthSystemTests : GameTest
         Assert.Equal(100f, health.currentHealth);
         Assert.Contains("Is Full Health: True", Host.GuiLabels);
         Key("r");
-        Assert.Equal("44300", Hearts());
+        Assert.Equal("44200", Hearts());
 
         Host.Click("Test Examples");
         Host.Frame();
         Assert.Equal(85f, health.currentHealth);
-        Assert.Equal("44442", Hearts());
+        Assert.Equal("44441", Hearts());
         Host.Run(1.9f);
         Assert.Equal(85f, health.currentHealth);
         Host.Run(0.2f);
@@ -113,16 +113,15 @@ public class HealthSystemTests : GameTest
         Assert.Equal(60f, health.currentHealth);
         Host.Run(0.2f);
         Assert.Equal(35f, health.currentHealth);
-        Assert.Equal("44000", Hearts());
+        Assert.Equal("43000", Hearts()); // 35: three quarters
     }
 
-    // A heart is a fifth of maxHealth (50 here): empty 0, partial 1 to 4 by quarters, full 4.
+    // A heart is a fifth of maxHealth (50 here): empty 0, partial 1 to 3 by whole quarters (at least 1), full 4.
     [Theory]
     [InlineData(-5, 0, "00000")]
     [InlineData(10.5f, 10.5f, "41000")]
-    [InlineData(14.5f, 14.5f, "42000")]
-    [InlineData(29.95f, 29.95f, "44400")]
-    [InlineData(35, 35, "44430")]
+    [InlineData(29.95f, 29.95f, "44300")]
+    [InlineData(35, 35, "44420")]
     [InlineData(75, 50, "44444")]
     public void HealthSystem_HeartSpritesByFifths(float set, float expected, string hearts)
     {
