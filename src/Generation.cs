@@ -482,10 +482,7 @@ public class Generation : MonoBehaviour
             return null;
         }
         
-        GameObject selectedRoom = roomsOfSize[Random.Range(0, roomsOfSize.Count)];
-
-        
-        return selectedRoom;
+        return roomsOfSize[Random.Range(0, roomsOfSize.Count)];
     }
 
     private void DrawRoomsAndCorridors()

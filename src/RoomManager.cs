@@ -158,91 +158,92 @@ public class RoomManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Takes one random step into an empty neighbour and returns the new cell. v 0 marks the
-    /// entrance with a direction tile. v of 1 or more places special tile 5+v, either on the next
-    /// cell (n false) or on the entrance itself (n true).
+    /// Takes one random step into an empty neighbour and returns the new cell. specialRoom 0 marks
+    /// the entrance with a direction tile. specialRoom of 1 or more places special tile
+    /// 5+specialRoom, either on the next cell (onEntrance false) or on the entrance itself
+    /// (onEntrance true).
     /// </summary>
-    private Vector3Int GenerateTile(Vector3Int entranceTile, int v, bool n)
+    private Vector3Int GenerateTile(Vector3Int entranceTile, int specialRoom, bool onEntrance)
     {
         // With no empty neighbour, Random.Range(0, 0) returns 0 and indexing the empty list
         // throws. The catch then keeps the walk on this cell, which the last step still marks.
         try
         {
-            var neigbours = Neigbours(entranceTile);
-            string dir = neigbours[UnityEngine.Random.Range(0, neigbours.Count)];
+            var emptyNeighbours = GetEmptyNeighbours(entranceTile);
+            string dir = emptyNeighbours[UnityEngine.Random.Range(0, emptyNeighbours.Count)];
             Vector3Int newPos = entranceTile;
 
             if (dir == "up")
             {
                 newPos += new Vector3Int(0, 1, 0);
-                if (v == 0)
+                if (specialRoom == 0)
                 {
                     SetTile(entranceTile, 2); //When Conntected to "up" and is normal
                 }
-                if (v >= 1 & n == false)
+                if (specialRoom >= 1 & onEntrance == false)
                 {
-                    SetTile(entranceTile + new Vector3Int(0, 1, 0), 5 + v); //When conntected to "up" and is Bossroom add tile to exit
+                    SetTile(entranceTile + new Vector3Int(0, 1, 0), 5 + specialRoom); //When conntected to "up" and is Bossroom add tile to exit
                 }
-                if (v >= 1 & n == true)
+                if (specialRoom >= 1 & onEntrance == true)
                 {
-                    SetTile(entranceTile, 5 + v); //if theres no "up" but is end(Boss zone) add tilemap
+                    SetTile(entranceTile, 5 + specialRoom); //if theres no "up" but is end(Boss zone) add tilemap
                 }
             }
             if (dir == "down")
             {
                 newPos += new Vector3Int(0, -1, 0);
-                if (v == 0)
+                if (specialRoom == 0)
                 {
                     SetTile(entranceTile, 4);//When Conntected to "down" and is normal
                 }
-                if (v >= 1 && n == false)
+                if (specialRoom >= 1 && onEntrance == false)
                 {
-                    SetTile(entranceTile + new Vector3Int(0, -1, 0), 5 + v);//When conntected to "down" and is Bossroom add tile to exit
+                    SetTile(entranceTile + new Vector3Int(0, -1, 0), 5 + specialRoom);//When conntected to "down" and is Bossroom add tile to exit
                 }
-                if (v >= 1 & n == true)
+                if (specialRoom >= 1 & onEntrance == true)
                 {
-                    SetTile(entranceTile, 5 + v);//if theres no "down" but is end(Boss zone) add tilemap
+                    SetTile(entranceTile, 5 + specialRoom);//if theres no "down" but is end(Boss zone) add tilemap
                 }
             }
             if (dir == "left")
             {
                 newPos += new Vector3Int(-1, 0, 0);
-                if (v == 0)
+                if (specialRoom == 0)
                 {
                     SetTile(entranceTile, 5);
                 }
-                if (v >= 1 && n == false)
+                if (specialRoom >= 1 && onEntrance == false)
                 {
-                    SetTile(entranceTile + new Vector3Int(-1, 0, 0), 5 + v);
+                    SetTile(entranceTile + new Vector3Int(-1, 0, 0), 5 + specialRoom);
                 }
-                if (v >= 1 & n == true)
+                if (specialRoom >= 1 & onEntrance == true)
                 {
-                    SetTile(entranceTile, 5 + v);
+                    SetTile(entranceTile, 5 + specialRoom);
                 }
             }
             if (dir == "right")
             {
                 newPos += new Vector3Int(1, 0, 0);
-                if (v == 0)
+                if (specialRoom == 0)
                 {
                     SetTile(entranceTile, 3);
                 }
-                if (v >= 1 && n == false)
+                if (specialRoom >= 1 && onEntrance == false)
                 {
-                    SetTile(entranceTile + new Vector3Int(1, 0, 0), 5 + v);
+                    SetTile(entranceTile + new Vector3Int(1, 0, 0), 5 + specialRoom);
                 }
-                if (v >= 1 & n == true)
+                if (specialRoom >= 1 & onEntrance == true)
                 {
-                    SetTile(entranceTile, 5 + v);
+                    SetTile(entranceTile, 5 + specialRoom);
                 }
             }
             return newPos;
         }
         catch (Exception)
         {
-            if (v >= 1 & n == true)
+            if (specialRoom >= 1 & onEntrance == true)
             {
-                SetTile(entranceTile, 5 + v);
+                SetTile(entranceTile, 5 + specialRoom);
             }
             return entranceTile;
         }
@@ -251,7 +252,7 @@ public class RoomManager : MonoBehaviour
     /// Lists the directions whose neighbour holds the empty tile; out-of-bounds cells count only if
     /// their tile equals tiles[0].
     /// </summary>
-    private List<string> Neigbours(Vector3Int t)
+    private List<string> GetEmptyNeighbours(Vector3Int t)
     {
         var result = new List<string>();
         var up = roomMap.GetTile(t + new Vector3Int(0, 1, 0));
@@ -283,7 +284,7 @@ public class RoomManager : MonoBehaviour
     /// cells connect only to other boss cells or the boss exit. The boss exit matches both
     /// branches, so it can list a direction twice.
     /// </summary>
-    private List<string> GetNeigbours(Vector3Int t)
+    private List<string> GetConnectedDirections(Vector3Int t)
     {
         var result = new List<string>();
         if (roomMap.GetTile(t) != tiles[1] || t == bossRoomExit)
@@ -471,10 +472,9 @@ public class RoomManager : MonoBehaviour
 
                     // World position is centred on the grid, e.g. i=0 with width 10 and scaleX 20
                     // gives x = -100.
-                    go.transform.position = new Vector3((i - width / 2f) * scaleX, (j - height / 2f) * scaleY, 0); ;
+                    go.transform.position = new Vector3((i - width / 2f) * scaleX, (j - height / 2f) * scaleY, 0);
                     roomsObject.Add(room);
-                    var dir = GetNeigbours(new Vector3Int(i, j, 0));
-                    room.directions = dir;
+                    room.directions = GetConnectedDirections(new Vector3Int(i, j, 0));
 
                     // The player is moved into the room whose index maps to the last special
                     // prefab.
