@@ -197,7 +197,7 @@ public class CatBoss : MonoBehaviour
         A4();
     }
     
-    public void MoveToRandomPosition(int v)
+    public void MoveToRandomPosition(int positionIndex)
     {
         if (movePositions == null || movePositions.Length == 0)
         {
@@ -207,7 +207,7 @@ public class CatBoss : MonoBehaviour
         if(isMoving) {
             return;
         }
-        Transform selectedPos = movePositions[v];
+        Transform selectedPos = movePositions[positionIndex];
         // If already at the chosen point, tries up to five random points at least 0.5 away; after
         // five failures it keeps the last pick.
         if(Vector3.Distance(transform.position, selectedPos.position) < 0.5f) {
@@ -238,8 +238,7 @@ public class CatBoss : MonoBehaviour
 
         if (damageIndicator != null)
         {
-            int colorIndex = isCrit ? 1 : 0;
-            damageIndicator.Display(damage, colorIndex);
+            damageIndicator.Display(damage, isCrit ? 1 : 0);
         }
 
         if (currentHealth <= 0f)

@@ -179,7 +179,7 @@ public class CornerBoss : MonoBehaviour
         MoveToRandomPosition(ind);
     }
     
-    public void MoveToRandomPosition(int v)
+    public void MoveToRandomPosition(int positionIndex)
     {
         if (movePositions == null || movePositions.Length == 0)
         {
@@ -188,7 +188,7 @@ public class CornerBoss : MonoBehaviour
         if(isMoving) {
             return;
         }
-        Transform selectedPos = movePositions[v];
+        Transform selectedPos = movePositions[positionIndex];
         // If already at the target, up to five random retries look for a point at least 0.5 away.
         if(Vector3.Distance(transform.position, selectedPos.position) < 0.5f) {
             for(int i = 0; i < 5; i ++) {
@@ -217,8 +217,7 @@ public class CornerBoss : MonoBehaviour
 
         if (damageIndicator != null)
         {
-            int colorIndex = isCrit ? 1 : 0;
-            damageIndicator.Display(damage, colorIndex);
+            damageIndicator.Display(damage, isCrit ? 1 : 0);
         }
 
         if (currentHealth <= 0f)

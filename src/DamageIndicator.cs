@@ -8,7 +8,7 @@ public class DamageIndicator : MonoBehaviour
     public float range;
     public Color[] col;
     public GameObject bp;
-    public void Display(float damage, int c)
+    public void Display(float damage, int colorIndex)
     {
         // The random vector is normalised, so text spawns on a circle of radius range around the
         // indicator.
@@ -17,7 +17,7 @@ public class DamageIndicator : MonoBehaviour
 
         TextMeshProUGUI tmp = text.transform.GetChild(0).GetComponent<TextMeshProUGUI>();
         tmp.SetText(Mathf.Floor(damage).ToString(), true);
-        // c indexes col directly: 0 normal, 1 crit, so col needs at least two entries.
-        tmp.color = col[c];
+        // colorIndex indexes col directly: 0 normal, 1 crit, so col needs at least two entries.
+        tmp.color = col[colorIndex];
     }
 }

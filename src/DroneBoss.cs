@@ -36,9 +36,9 @@ public class DroneBoss : MonoBehaviour
     /// taken.
     /// </summary>
     public void PS(){
-        GameObject item = Instantiate(particle, transform.position, Quaternion.identity);
-        Destroy(item, 3);
-        item.GetComponent<ParticleSystem>().Play();
+        GameObject particles = Instantiate(particle, transform.position, Quaternion.identity);
+        Destroy(particles, 3);
+        particles.GetComponent<ParticleSystem>().Play();
     }
     
     void Start()
@@ -242,8 +242,7 @@ public class DroneBoss : MonoBehaviour
         // Display damage indicator with crit status
         if (damageIndicator != null)
         {
-            int critValue = isCrit ? 1 : 0;
-            damageIndicator.Display(damage, critValue);
+            damageIndicator.Display(damage, isCrit ? 1 : 0);
         }
         
         if (currentHealth <= 0)

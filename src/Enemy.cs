@@ -72,9 +72,9 @@ public class Enemy : MonoBehaviour
     public void HIT(){
         // Takes the particle prefab from the damage indicator, overwriting the serialized field.
         brokenParticles = damageIndicator.bp;
-        GameObject newItem = Instantiate(brokenParticles, this.transform.position,Quaternion.identity);
-        newItem.GetComponent<ParticleSystem>().Play();
-        Destroy(newItem,3);
+        GameObject particles = Instantiate(brokenParticles, this.transform.position,Quaternion.identity);
+        particles.GetComponent<ParticleSystem>().Play();
+        Destroy(particles,3);
     }
     
     void CalculateMovement()
@@ -91,22 +91,21 @@ public class Enemy : MonoBehaviour
         
         // Velocity is reset every frame, so speed is units per second with no acceleration.
         Vector2 direction = ((Vector2)path.vectorPath[currentWaypoint] - (Vector2)transform.position).normalized;
-        Vector2 force = direction * speed;
-        rb.velocity = force;
-        if (Vector2.Distance((Vector2)transform.position, (Vector2)path.vectorPath[currentWaypoint]) < nextWaypointDistance)
+        rb.velocity = direction * speed;
+        if (Vector2.Distance(transform.position, path.vectorPath[currentWaypoint]) < nextWaypointDistance)
         {
             currentWaypoint++;
         }
     }
     void CalculateDirections(){
-        Vector3 target = (player.position-transform.position).normalized;
+        Vector3 toPlayer = (player.position-transform.position).normalized;
         
         
         // Two-state facing: player below or level (y of the normalized direction at most 0.2)
         // means forward; the else branch catches everything above.
-        if(target.y<=0.2f){
+        if(toPlayer.y<=0.2f){
             forward = true;
-        }else if(target.y>=0.2f){
+        }else if(toPlayer.y>=0.2f){
             forward = false;
         }
         
@@ -168,14 +167,13 @@ public void takeDamage(float damage, bool isCrit)
     {
         health -= damage;
         // Spawned at the enemy, like HIT.
-        var newItem = Instantiate(brokenParticles, transform.position, Quaternion.identity);
-        newItem.GetComponent<ParticleSystem>().Play();
-        Destroy(newItem, 3f);
+        var particles = Instantiate(brokenParticles, transform.position, Quaternion.identity);
+        particles.GetComponent<ParticleSystem>().Play();
+        Destroy(particles, 3f);
         // Display damage indicator with crit status
         if (damageIndicator != null)
         {
-            int critValue = isCrit ? 1 : 0;
-            damageIndicator.Display(damage, critValue);
+            damageIndicator.Display(damage, isCrit ? 1 : 0);
         }
         
         if (health <= 0)

@@ -13,7 +13,7 @@ public class EnemyProjectile : MonoBehaviour
     public Transform shotPoint;
     public float speed;
     public Animator animator;
-    bool trigg;
+    bool warmupPlayed;
     public ParticleSystem ps;
     
     public int maxammo = 10;
@@ -43,19 +43,19 @@ public class EnemyProjectile : MonoBehaviour
             // Fires while ammo is 0 too, so a magazine holds maxammo + 1 shots before the reload.
             if(ammo>=0){
             Shoot();
-            trigg = false;
+            warmupPlayed = false;
             ammo--;
             }else{
                 ammo = maxammo;
                 timer+=5;
-                trigg = false;
+                warmupPlayed = false;
             }
         }
-        // trigg makes the warmup play once per shot cycle; a shot or a reload clears it.
-        if (timer <= delay[1] && trigg == false)
+        // The warmup plays once per shot cycle; a shot or a reload clears warmupPlayed.
+        if (timer <= delay[1] && warmupPlayed == false)
         {
             ShootWarmup();
-            trigg = true;
+            warmupPlayed = true;
         }
     }
     
@@ -82,12 +82,12 @@ public class EnemyProjectile : MonoBehaviour
             // Apply the rotation to create the spread
             Quaternion projectileRotation = transform.rotation * Quaternion.Euler(0, 0, angle);
             
-            GameObject item = Instantiate(projectile, shotPoint.position, projectileRotation);
-            Destroy(item, 3);
+            GameObject bullet = Instantiate(projectile, shotPoint.position, projectileRotation);
+            Destroy(bullet, 3);
             
             // Local +x of the rotated fan is the firing direction.
             Vector2 direction = projectileRotation * Vector2.right;
-            item.GetComponent<Rigidbody2D>().AddForce(direction * speed);
+            bullet.GetComponent<Rigidbody2D>().AddForce(direction * speed);
         }
         
         ps.Play();

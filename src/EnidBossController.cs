@@ -115,8 +115,7 @@ public class EnidBossController : MonoBehaviour
         // Display damage indicator with crit status
         if (damageIndicator != null)
         {
-            int critValue = isCrit ? 1 : 0;
-            damageIndicator.Display(damage, critValue);
+            damageIndicator.Display(damage, isCrit ? 1 : 0);
         }
         
         lastDamageTime = Time.time;
@@ -204,8 +203,7 @@ public class EnidBossController : MonoBehaviour
         // Move to random position
         if (randomPositions != null && randomPositions.Length > 0)
         {
-            Transform randomPos = randomPositions[Random.Range(0, randomPositions.Length)];
-            targetPosition = randomPos.position;
+            targetPosition = randomPositions[Random.Range(0, randomPositions.Length)].position;
             
             // Wait until boss reaches position
             yield return new WaitUntil(() => 

@@ -50,8 +50,7 @@ public class WeaponController : MonoBehaviour
         
         if (lastHitWasCrit)
         {
-            float critDamage = damage * critMultiplier;
-            return critDamage;
+            return damage * critMultiplier;
         }
         
         return damage;
