@@ -8,16 +8,16 @@ public class Clone : MonoBehaviour
     public GameObject target;
     public bool sprite;
     public SpriteRenderer sprR;
-    private SpriteRenderer sprC;
+    private SpriteRenderer targetRenderer;
     // Start is called before the first frame update
     void Start()
     {
-        sprC = target.GetComponent<SpriteRenderer>();
+        targetRenderer = target.GetComponent<SpriteRenderer>();
     }
     void Update()
     {
         if(sprite) {
-            sprR.sprite = sprC.sprite;
+            sprR.sprite = targetRenderer.sprite;
         }
     }
 }

@@ -10,9 +10,9 @@ public class HoldedItem : MonoBehaviour
     /// <summary>
     /// Both images show the same item icon.
     /// </summary>
-    public void GiveItem(PickupItem i)
+    public void GiveItem(PickupItem item)
     {
-        it = i;
+        it = item;
         baseI.sprite = it.itemIcon;
         lower.sprite = it.itemIcon;
     }

@@ -44,10 +44,10 @@ public class PickupScript : MonoBehaviour
             return;
         }
 
-        float dis = Vector2.Distance(player.position, this.transform.position);
+        float distanceToPlayer = Vector2.Distance(player.position, this.transform.position);
         // Exposed only to watch the distance in the inspector.
-        distanceCheck = dis;
-        if (dis <= distance)
+        distanceCheck = distanceToPlayer;
+        if (distanceToPlayer <= distance)
         {
             overlay.SetActive(true);
             // The held key triggers once because the object is destroyed at the end of this frame.

@@ -202,8 +202,7 @@ public class PlayerMovement : MonoBehaviour
         }
 
         // Health as a whole percent for the UI, rounded down, e.g. 37.9 of 50 gives 75.
-        int currenthealth = Mathf.FloorToInt((currentHealth*100)/maxHealth);
-        huim.Upgrade(currenthealth);
+        huim.Upgrade(Mathf.FloorToInt((currentHealth*100)/maxHealth));
 
         Movement();
         HandleHealthRegeneration();
@@ -267,8 +266,7 @@ public class PlayerMovement : MonoBehaviour
     private void DashRun() {
         // Dash speed is run speed plus a bonus of dashBaseSpeed times the dashSpeed stat, and the
         // result replaces the velocity every frame.
-        Vector2 dash = data_dashMouse.normalized * difficulty * (maxSpeed * movementSpeedMult + dashBaseSpeed * dashSpeed);
-        rb.velocity = dash;
+        rb.velocity = data_dashMouse.normalized * difficulty * (maxSpeed * movementSpeedMult + dashBaseSpeed * dashSpeed);
     }
 
     private void MeleeAttack() {
@@ -352,8 +350,7 @@ public class PlayerMovement : MonoBehaviour
 
     private void HandleHealthRegeneration() {
         if (healthRegen > 0f && currentHealth < maxHealth) {
-            float regenAmount = healthRegen * Time.deltaTime;
-            Heal(regenAmount);
+            Heal(healthRegen * Time.deltaTime);
         }
     }
 
@@ -408,8 +405,8 @@ public class PlayerMovement : MonoBehaviour
 
         // Rotates the swing sprite to face the attack direction, offset by 90 degrees for its
         // upward default.
-        var orig = Quaternion.AngleAxis((Mathf.Atan2(attackDir.y, attackDir.x) - Mathf.PI / 2) * Mathf.Rad2Deg, Vector3.forward); 
-        GameObject swingAnim = Instantiate(swingAnimation[Random.Range(0, swingAnimation.Length)], attackPos, orig);
+        var swingRotation = Quaternion.AngleAxis((Mathf.Atan2(attackDir.y, attackDir.x) - Mathf.PI / 2) * Mathf.Rad2Deg, Vector3.forward); 
+        GameObject swingAnim = Instantiate(swingAnimation[Random.Range(0, swingAnimation.Length)], attackPos, swingRotation);
         swingAnim.transform.localScale = new Vector3(1,1,1) * swingSizeMult * swingMultiplier;
         Destroy(swingAnim, 0.2f);
         WeaponController weapon = swingAnim.GetComponent<WeaponController>();
@@ -418,12 +415,12 @@ public class PlayerMovement : MonoBehaviour
         }
 
         float damageMult = 1;
-        float adddamageCrit = 0;
+        float bonusCritChance = 0;
         // Low-health lifeline halves the remaining cooldown, adds 15 points of crit chance and
         // doubles normal damage.
         if (currentHealth / maxHealth < 0.2f && lifelineAbility) {
             attackcd *= 0.5f;
-            adddamageCrit = 0.15f;
+            bonusCritChance = 0.15f;
             damageMult = 2;
         }
 
@@ -437,26 +434,26 @@ public class PlayerMovement : MonoBehaviour
             float finalDamage = damage * damageMult * damageMultiplier;
             // Crit is rolled once per layer, not per target, and crit damage replaces the lifeline
             // and swing multipliers rather than stacking with them.
-            if (Random.Range(0f, 1f) <= critChance + adddamageCrit) {
+            if (Random.Range(0f, 1f) <= critChance + bonusCritChance) {
                 crit = true;
                 finalDamage = damage * critDamage;
             }
-            foreach (Collider2D enemy in hits) {
-                if (enemy.gameObject != gameObject) {
+            foreach (Collider2D hit in hits) {
+                if (hit.gameObject != gameObject) {
                     hitnum += 1;
                     // Pierce caps how many targets per layer are hit; with a pierce of 0 the swing
                     // hits nothing.
                     if (hitnum <= weaponPierce) {
                         switch(j) {
                             case 0:
-                                Object asBox = enemy.gameObject.GetComponent<Object>();
+                                Object asBox = hit.gameObject.GetComponent<Object>();
                                 if (asBox != null)
                                 {
                                     asBox.Damage();
                                 }
                                 break;
                             case 1:
-                                Enemy asEnemy = enemy.gameObject.GetComponent<Enemy>();
+                                Enemy asEnemy = hit.gameObject.GetComponent<Enemy>();
                                 if (asEnemy != null)
                                 {
                                     asEnemy.takeDamage(finalDamage, crit);
@@ -466,7 +463,7 @@ public class PlayerMovement : MonoBehaviour
                                 // A parried projectile restores a fraction of max health, which
                                 // Heal would cap but this line does not, and resets the cooldown
                                 // to half the base value.
-                                Projectile asProjectile = enemy.gameObject.GetComponent<Projectile>();
+                                Projectile asProjectile = hit.gameObject.GetComponent<Projectile>();
                                 if (asProjectile != null)
                                 {
                                     asProjectile.Destroy();
@@ -477,16 +474,16 @@ public class PlayerMovement : MonoBehaviour
                             case 3:
                                 // A collider may carry any of the boss types, so each one is
                                 // checked.
-                                DroneBoss db = enemy.gameObject.GetComponent<DroneBoss>();
+                                DroneBoss db = hit.gameObject.GetComponent<DroneBoss>();
                                 if (db != null) {
                                     db.TakeDamage(finalDamage, crit);
                                 }
-                                CornerBoss cb = enemy.gameObject.GetComponent<CornerBoss>();
+                                CornerBoss cb = hit.gameObject.GetComponent<CornerBoss>();
                                 if (cb != null)
                                 {
                                     cb.TakeDamage(finalDamage, crit);
                                 }
-                                CatBoss cw = enemy.gameObject.GetComponent<CatBoss>();
+                                CatBoss cw = hit.gameObject.GetComponent<CatBoss>();
                                 if (cw != null)
                                 {
                                     cw.TakeDamage(finalDamage, crit);

@@ -15,7 +15,7 @@ public class SoundPlayer : MonoBehaviour
     /// </summary>
     public void Play()
     {
-        GameObject gameObject = new GameObject()
+        GameObject soundObject = new GameObject()
         {
             transform =
             {
@@ -24,13 +24,13 @@ public class SoundPlayer : MonoBehaviour
             },
             name = "PlaySound"
         };
-        AudioSource source = gameObject.AddComponent<AudioSource>();
+        AudioSource source = soundObject.AddComponent<AudioSource>();
         source.clip = player;
         // Scaled by the audio setting; sm must be assigned or this throws.
         source.volume = volume*sm.GetAudioVolume();
         Debug.Log("Speed: " + Time.timeScale);
         source.pitch = pitch;
         source.Play();
-        Destroy(gameObject, timeOfLife + 1);
+        Destroy(soundObject, timeOfLife + 1);
     }
 }
