@@ -44,8 +44,7 @@ public class GameOverManager : MonoBehaviour {
         PlayerPrefs.SetInt("Hell", 0);
         // Seconds stored as hundredths in an int, so 83.456 s uploads as 8345, truncated rather
         // than rounded.
-        int timekeep = (int)(tk.timekeep*100f);
-        lm.Upload(PlayerPrefs.GetString("PlayerName"), timekeep);
+        lm.Upload(PlayerPrefs.GetString("PlayerName"), (int)(tk.timekeep*100f));
         Invoke("Leave",3);
     }
     void Leave(){

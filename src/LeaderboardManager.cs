@@ -161,24 +161,22 @@ public class LeaderboardManager : MonoBehaviour
     }
     private string GetFormattedTime(int score)
     {
-        var (h, m, s) = ConvertScore(score);
-        return $"{h}:{m:00}.{s:00}";
+        var (minutes, seconds, hundredths) = ConvertScore(score);
+        return $"{minutes}:{seconds:00}.{hundredths:00}";
     }
 
     /// <summary>
     /// Example: 12345 gives 12345/6000 = 2, remainder 345, then 3 and 45, shown as "2:03.45".
     /// </summary>
-    private (int hours, int minutes, int seconds) ConvertScore(int score)
+    private (int minutes, int seconds, int hundredths) ConvertScore(int score)
     {
-        int totalSeconds = score;
+        int minutes = score / 6000;
+        int remainingHundredths = score % 6000;
 
-        int hours = totalSeconds / 6000;
-        int remainingSeconds = totalSeconds % 6000;
+        int seconds = remainingHundredths / 100;
+        int hundredths = remainingHundredths % 100;
 
-        int minutes = remainingSeconds / 100;
-        int seconds = remainingSeconds % 100;
-
-        return (hours, minutes, seconds);
+        return (minutes, seconds, hundredths);
     }
 
 

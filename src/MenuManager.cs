@@ -19,15 +19,15 @@ public class MenuManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Shows only the panel at index women and hides the rest. An index out of range hides all of
-    /// them.
+    /// Shows only the panel at index panelIndex and hides the rest. An index out of range hides
+    /// all of them.
     /// </summary>
-    public void Men(int women)
+    public void Men(int panelIndex)
     {
         for (int i = 0; i < arr.Length; i++)
         {
             arr[i].SetActive(false);
-            if (women == i)
+            if (panelIndex == i)
             {
                 arr[i].SetActive(true);
             }
@@ -51,12 +51,12 @@ public class MenuManager : MonoBehaviour
     }
     public void ClickedToggle()
     {
-        int v = GetSelectedToggle();
+        int selected = GetSelectedToggle();
         // -10 is the value returned when no toggle is on.
-        if (v != -10)
+        if (selected != -10)
         {
-            dif_note_text.SetText(dif_note[v]);
-            PlayerPrefs.SetFloat("gamespeed", dif_speed[v]);
+            dif_note_text.SetText(dif_note[selected]);
+            PlayerPrefs.SetFloat("gamespeed", dif_speed[selected]);
         }
 
     }

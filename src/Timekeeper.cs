@@ -36,8 +36,8 @@ public class Timekeeper : MonoBehaviour
         int hours = totalSeconds / 3600;
         int minutes = (totalSeconds % 3600) / 60;
         int seconds = totalSeconds % 60;
-        // Hundredths of a second, not microseconds: 12.347 s gives 34.
-        int microseconds = (int)((timekeep - totalSeconds) * 100); // Get 2 decimal places
+        // Hundredths of a second: 12.347 s gives 34.
+        int hundredths = (int)((timekeep - totalSeconds) * 100); // Get 2 decimal places
             
         // Format based on settings
         string timeString = "";
@@ -69,7 +69,7 @@ public class Timekeeper : MonoBehaviour
         
         if (showMicroseconds)
         {
-            timeString += string.Format(".{0:D2}", microseconds);
+            timeString += string.Format(".{0:D2}", hundredths);
         }
         
         timeDisplayText.text = timeString;
@@ -84,15 +84,15 @@ public class Timekeeper : MonoBehaviour
         int hours = totalSeconds / 3600;
         int minutes = (totalSeconds % 3600) / 60;
         int seconds = totalSeconds % 60;
-        int microseconds = (int)((timekeep - totalSeconds) * 100);
+        int hundredths = (int)((timekeep - totalSeconds) * 100);
         
         if (hours > 0)
         {
-            return string.Format("{0:D2}:{1:D2}:{2:D2}.{3:D2}", hours, minutes, seconds, microseconds);
+            return string.Format("{0:D2}:{1:D2}:{2:D2}.{3:D2}", hours, minutes, seconds, hundredths);
         }
         else
         {
-            return string.Format("{0:D2}:{1:D2}.{2:D2}", minutes, seconds, microseconds);
+            return string.Format("{0:D2}:{1:D2}.{2:D2}", minutes, seconds, hundredths);
         }
     }
     
