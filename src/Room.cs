@@ -98,10 +98,7 @@ public class Room : MonoBehaviour
                 // Parented to the room so it moves and is destroyed with it.
                 GameObject e = Instantiate(enemies[Random.Range(0, enemies.Length)], transform);
                 
-                // Get a valid spawn position
-                Vector3 spawnPosition = GetValidSpawnPosition();
-                
-                e.transform.position = spawnPosition;
+                e.transform.position = GetValidSpawnPosition();
                 enemiesList.Add(e);
                 Enemy script = e.GetComponent<Enemy>();
                 script.parent = this;

@@ -44,8 +44,8 @@ public class RoomData : MonoBehaviour
     {
         // The value compared is the longer side, not width times height. A 12×7 location gives 12,
         // accepted when it lies between minRoomSizeToUse and maxRoomSizeToUse inclusive.
-        int generatedArea = Mathf.Max(generatedWidth, generatedHeight);
-        return generatedArea >= minRoomSizeToUse && generatedArea <= maxRoomSizeToUse;
+        int longerSide = Mathf.Max(generatedWidth, generatedHeight);
+        return longerSide >= minRoomSizeToUse && longerSide <= maxRoomSizeToUse;
     }
 
     /// <summary>

@@ -42,8 +42,7 @@ public class TilemapBatchReplacer : MonoBehaviour
         {
             if (tilemap == null) continue;
 
-            int replacedInThisTilemap = ProcessTilemap(tilemap);
-            totalReplaced += replacedInThisTilemap;
+            totalReplaced += ProcessTilemap(tilemap);
         }
         Debug.Log($"TilemapBatchReplacer: replaced {totalReplaced} tiles");
     }

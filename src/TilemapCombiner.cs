@@ -195,8 +195,7 @@ public class TilemapCombiner : MonoBehaviour
             // Skip the target tilemap to avoid self-copying
             if (sourceTilemap == targetTilemap) continue;
             
-            int tilesFromTilemap = CopyTilemapToTarget(sourceTilemap, roomObject);
-            totalTilesCombined += tilesFromTilemap;
+            totalTilesCombined += CopyTilemapToTarget(sourceTilemap, roomObject);
         }
         
         return totalTilesCombined;
@@ -347,8 +346,7 @@ public class TilemapCombiner : MonoBehaviour
         {
             if (roomObject == null) continue;
             
-            int tilesFromRoom = CombineRoomTilemap(roomObject);
-            totalTilesCombined += tilesFromRoom;
+            totalTilesCombined += CombineRoomTilemap(roomObject);
         }
     }
     
